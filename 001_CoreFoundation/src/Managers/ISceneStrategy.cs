@@ -1,0 +1,25 @@
+namespace CoreFoundation.Managers
+{
+	/// <summary>
+	/// 场景策略接口
+	/// </summary>
+	public interface ISceneStrategy
+	{
+		/// <summary>
+		/// 场景内容加载完成时调用
+		/// </summary>
+		/// <param name="scenObject"></param>
+		void OnAdded(SceneObject scenObject);
+		
+		/// <summary>
+		/// 场景内容从场景中移除时调用
+		/// </summary>
+		/// <param name="scenObject"></param>
+		void OnRemoved(SceneObject scenObject);
+		
+		/// <summary>
+		/// 帧更新时调用
+		/// </summary>
+		void OnUpdating();
+	}
+}

@@ -1,0 +1,251 @@
+using DG.Tweening;
+using GameProtocol.Protocols;
+using System;
+using UISystem;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameWorld.UI
+{
+    /// <summary>
+    /// Room creation screen: reads saved choices on prepare, gates rule toggles by
+    /// GameWorld.gameModeMask (bit 1 head-ex, 2 special, 4 joker, 8 five-color) and packs
+    /// everything into one int for RequestCreateRoom.
+    /// </summary>
+    public sealed class CreateRoomPanel : UIPanel
+    {
+        [SerializeField]
+        private Toggle aaToggle = null;
+        [SerializeField]
+        private Text cost = null;
+
+        [SerializeField]
+        private int count = 1;
+        [SerializeField]
+        private bool isAA = true;
+        [SerializeField]
+        private Toggle headExToggle = null;
+        [SerializeField]
+        private Toggle hasHorseToggle = null;
+        [SerializeField]
+        private Toggle[] horseToggles = null;
+        [SerializeField]
+        private Toggle specialToggle = null;
+        [SerializeField]
+        private Toggle jokerToggle = null;
+        [SerializeField]
+        private Toggle fiveColorToggle = null;
+
+
+        private int playerCount = 2;
+
+        public void OnCountChanged(int value)
+        {
+            count = value;
+                CalculationCost();
+        }
+        /// <summary>
+        /// 打假事件
+        /// </summary>
+        public void OnJokerChanged()
+        {
+            // Turning joker on or off clears head-ex, special and five-color, so those three never
+            // stay on alongside a joker change.
+            headExToggle.interactable = !jokerToggle.isOn;
+            headExToggle.isOn = false;
+            specialToggle.interactable = !jokerToggle.isOn;
+            specialToggle.isOn = false;
+            fiveColorToggle.interactable = !jokerToggle.isOn;
+            fiveColorToggle.isOn = false;
+        }
+
+        public void OnEnterButtonClicked()
+        {
+            int gameModel = GameWorld.gameModeMask;
+
+            int aasave = isAA ? 1 : 0;
+            PlayerPrefs.SetInt("Room_AA", aasave);
+
+            // A rule is sent and saved as on only when the current mode mask allows it, so a
+            // hidden toggle never leaks into the request.
+            int headextoggeIsOn = headExToggle.isOn && (gameModel & 1) > 0 ? 1 : 0;
+            PlayerPrefs.SetInt("Room_HeadEx", headextoggeIsOn);
+            int specialtoggleIsOn = specialToggle.isOn && (gameModel & 2) > 0 ? 1 : 0;
+            PlayerPrefs.SetInt("Room_Special", specialtoggleIsOn);
+            int jokertoggleIsOn = jokerToggle.isOn && (gameModel & 4) > 0 ? 1 : 0;
+            PlayerPrefs.SetInt("Room_Joker", jokertoggleIsOn);
+            int fivecolortoggleIsOn = fiveColorToggle.isOn && (gameModel & 8) > 0 ? 1 : 0;
+            PlayerPrefs.SetInt("Room_FiveColor", fivecolortoggleIsOn);
+
+            // Bit layout: bits 0-3 seat count, 4-7 round count, 8 AA, 9 special, 10 head-ex, 11
+            // joker, 12 five-color. Seats and rounds must stay below 16 or they spill into the
+            // next field. Example: 4 seats, 2 rounds, AA only gives 4 | 32 | 256 = 292.
+            var gameParam = playerCount | count << 4 | aasave << 8 | specialtoggleIsOn << 9 | headextoggeIsOn << 10 | jokertoggleIsOn << 11 | fivecolortoggleIsOn << 12;
+
+            if (hasHorseToggle.isOn)
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    var toggleIsOn = horseToggles[i].isOn;
+                    if (toggleIsOn)
+                    {
+                        PlayerPrefs.SetInt("Room_Horse", i);
+                        // Shift binds looser than addition, so this is 1 << (20 + i): bonus-card
+                        // option i sets bit 20, 21 or 22. Only the first checked toggle counts,
+                        // and only three are read, so horseToggles needs at least three entries.
+                        gameParam |= 1 << 20 + i;
+                        break;
+                    }
+                }
+            }
+            else
+            {
+                // -1 is the saved "no bonus draw" marker that OnPrepared checks for.
+                PlayerPrefs.SetInt("Room_Horse", -1);
+            }
+
+            GameServer.Instance.RequestCreateRoom(gameParam);
+        }
+
+        public void OnHorseActived()
+        {
+            for (int i = 0; i < horseToggles.Length; i++)
+            {
+                Toggle toggle = horseToggles[i];
+                toggle.interactable = hasHorseToggle.isOn;
+                if (hasHorseToggle.isOn && !toggle.isOn)
+                {
+                    // Unchecked choices are dimmed to half alpha only while bonus draws are
+                    // enabled; when disabled all return to white.
+                    toggle.targetGraphic.color = new Color(1f, 1f, 1f, 0.5f);
+                }
+                else
+                {
+                    toggle.targetGraphic.color = Color.white;
+                }
+            }
+        }
+
+        public void OnHorseChanged(Toggle toggle)
+        {
+            // Marks the chosen toggle and dims the rest; the toggles' isOn state is left
+            // unchanged.
+            toggle.targetGraphic.color = Color.white;
+            for (int i = 0; i < horseToggles.Length; i++)
+            {
+                Toggle t = horseToggles[i];
+                if (t != toggle)
+                {
+                    t.targetGraphic.color = new Color(1f, 1f, 1f, 0.5f);
+                }
+            }
+        }
+
+        private void OnAAValueChanged(Toggle toggle, bool value)
+        {
+            isAA = value;
+            CalculationCost();
+        }
+
+        private void CalculationCost()
+        {
+            // Price is rounds times room price. With AA off the creator pays for every seat, e.g.
+            // 2 rounds, price 3, 4 seats gives 24; with AA on it is 6.
+            int cost = count * GameWorld.roomPrice;
+            if (!isAA)
+            {
+                cost *= playerCount;
+            }
+
+            this.cost.text = cost.ToString();
+        }
+
+        public void HidePanel()
+        {
+            GameWorld.audioManager.PlayAudio(6, true);
+            Hide();
+        }
+
+        protected override bool OnPrepared()
+        {
+            base.OnPrepared();
+            int gameModel = GameWorld.gameModeMask;
+            // AA
+            int aaSaveplayer = PlayerPrefs.GetInt("Room_AA", 1);
+            int specialtoken = PlayerPrefs.GetInt("Room_Special", 0);
+            int headextoken = PlayerPrefs.GetInt("Room_HeadEx", 0);
+            int jokertoken = PlayerPrefs.GetInt("Room_Joker", 0);
+            int fivecolortoken = PlayerPrefs.GetInt("Room_FiveColor", 0);
+
+            aaToggle.isOn = aaSaveplayer == 1;
+
+            // 玩法
+            headExToggle.isOn = headextoken != 0 && (gameModel & 1) != 0; 
+            specialToggle.isOn = specialtoken != 0 && (gameModel & 2) != 0;
+            jokerToggle.isOn = jokertoken != 0 && (gameModel & 4) != 0;
+            fiveColorToggle.isOn = fivecolortoken != 0 && (gameModel & 8) != 0;
+
+            // 扎码
+            int horseSave = PlayerPrefs.GetInt("Room_Horse", -1);
+            if (horseSave == -1)
+            {
+                hasHorseToggle.isOn = false;
+                OnHorseActived();
+            }
+            else
+            {
+                hasHorseToggle.isOn = true;
+                // A saved index beyond the array falls back to the first choice.
+                if (horseToggles.Length > horseSave)
+                {        
+                    Toggle toggle = horseToggles[horseSave];
+                    OnHorseChanged(toggle);
+                }
+                else if (horseToggles.Length > 0)
+                {
+                 
+                    Toggle toggle = horseToggles[0];
+                    OnHorseChanged(toggle);
+                }
+            }
+           
+            // listen
+            aaToggle.onValueChanged.AddListener((value) => OnAAValueChanged(aaToggle, value));
+
+            return true;
+        }
+
+        protected override void OnRefreshing()
+        {
+            base.OnRefreshing();
+            // requestData carries the seat count; cost is recalculated because it depends on it.
+            playerCount = Convert.ToInt32(requestData);
+            
+            CalculationCost();
+        }
+
+        protected override void OnRequestShow()
+        {
+            base.OnRequestShow();
+            GameWorld.audioManager.PlayAudio(7, true);
+        }
+
+        protected override void OnShowing()
+        {
+            base.OnShowing();
+            int gameModel = GameWorld.gameModeMask;
+            // Re-enables the joker-dependent toggles only when joker is unavailable in this mode;
+            // otherwise their interactable state is left as it was.
+            if ((gameModel & 4) == 0)
+            {
+                headExToggle.interactable = true;
+                specialToggle.interactable = true;
+                fiveColorToggle.interactable = true;
+            }
+            headExToggle.gameObject.SetActive((gameModel & 1) != 0);
+            specialToggle.gameObject.SetActive((gameModel & 2) != 0);
+            jokerToggle.gameObject.SetActive((gameModel & 4) != 0);
+            fiveColorToggle.gameObject.SetActive((gameModel & 8) != 0);
+        }
+    }
+}

@@ -1,0 +1,112 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UISystem;
+using CoreFoundation;
+using GameProtocol.Protocols;
+using DG.Tweening;
+using GameWorld.Utilities;
+using GameWorld.UI.Elements;
+
+namespace GameWorld.UI
+{
+    public class SettingPanel : UIPanel
+    {
+        [SerializeField]
+        private Slider musicSlider;
+        [SerializeField]
+        private Slider audioSlider;
+        [SerializeField]
+        private Slider closeVolumeSlider;
+
+        /// <summary>
+        /// Listeners are added on every refresh and never removed, so each refresh stacks another
+        /// copy of the handlers.
+        /// </summary>
+        protected override void OnRefreshing()
+        {
+            base.OnRefreshing();
+
+            musicSlider.value = GameWorld.audioManager.MusicVolume;
+            musicSlider?.onValueChanged.AddListener((value) =>
+            {
+                GameWorld.audioManager.MusicVolume = value;
+            });
+
+            closeVolumeSlider.value = GameWorld.audioManager.OpenAudio;
+            closeVolumeSlider?.onValueChanged.AddListener((value) =>
+            {
+                // The close slider is treated as 0 for sound on and 1 for sound off.
+                int v = (int)value;
+                GameWorld.audioManager.OpenAudio = v;
+                if (v == 0)
+                {
+                    float av = GameWorld.audioManager.AudioVolume;
+
+                    // Turning sound back on restores the saved volume, but a stored volume of 0.1
+                    // or less becomes 0.5 so it is audible.
+                    audioSlider.value = av <= 0.1f ? 0.5f : av;
+                    audioSlider.interactable = true;
+                }
+                else
+                {
+                    audioSlider.value = 0;
+                    audioSlider.interactable = false;
+                }
+            });
+            if (closeVolumeSlider.value == 0)
+            {
+                audioSlider.value = GameWorld.audioManager.AudioVolume;
+                audioSlider.interactable = true;
+            }
+            else
+            {
+                audioSlider.value = 0;
+                audioSlider.interactable = false;
+            }
+            audioSlider.onValueChanged.AddListener((value) =>
+            {
+                // While sound is off, changes to the audio slider, including the ones made by this
+                // panel, are not saved as the volume.
+                if (GameWorld.audioManager.OpenAudio == 1)
+                {
+                    return;
+                }
+
+                GameWorld.audioManager.AudioVolume = value;
+
+                // Dragging the volume to 0.1 or lower turns sound off, and anything higher turns
+                // it on, via the close slider's own listener.
+                if (value <= 0.1f)
+                {
+                    closeVolumeSlider.value = 1;
+                }
+                else
+                {
+                    closeVolumeSlider.value = 0;
+                }
+            });
+        }
+
+        protected override void OnRequestHide()
+        {
+            base.OnRequestHide();
+
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
+        }
+
+        protected override void OnRequestShow()
+        {
+            base.OnRequestShow();
+
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
+        }
+
+        protected override void OnHiding()
+        {
+            base.OnHiding();
+
+            // Settings are only written when the panel hides, not as each slider moves.
+            GameWorld.audioManager.SaveAudioSetting();
+        }
+    }
+}
