@@ -136,6 +136,8 @@ namespace GameProtocol.Protocols {
         [pbr::OriginalName("Succeed")] Succeed = 0,
         [pbr::OriginalName("Failed")] Failed = 1,
         [pbr::OriginalName("NotFull")] NotFull = 2,
+        [pbr::OriginalName("Head2FootError")] Head2FootError = 3,
+        [pbr::OriginalName("SpecialError")] SpecialError = 4,
       }
 
     }
