@@ -179,6 +179,7 @@ namespace CoreFoundation
 
             var spawner = new ObjectSpawner<UnityEngine.Object>();
             spawner.UserData = name;
+            spawner.IncreaseMode = increaseMode;
             // Pool objects recycle through this spawner by name, so a removed name makes recycling
             // fail.
             spawner.Recycler = new SpawnerRecycler(delegate (IPoolObject poolObject)

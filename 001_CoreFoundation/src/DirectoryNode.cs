@@ -131,10 +131,6 @@ namespace CoreFoundation
 
         public bool Remove(string name)
         {
-            // Only a root searches its children; a nested named node always returns false.
-            if (!string.IsNullOrEmpty(this.name) && this.parent == null)
-                return false;
-
             for (int i = 0; i < children.Count; i++)
             {
                 var node = children[i];

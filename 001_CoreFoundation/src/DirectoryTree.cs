@@ -61,7 +61,7 @@ namespace CoreFoundation
                 var child = children[i];
                 // Case-insensitive prefix match narrows the search to the root that could contain
                 // the path.
-                if (!StringHelper.IStartsWith(child.Name, name))
+                if (!StringHelper.IStartsWith(name, child.Name))
                     continue;
 
                 if (StringHelper.IEquals(child.Name, name))

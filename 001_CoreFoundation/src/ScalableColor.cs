@@ -7,7 +7,7 @@ namespace CoreFoundation
 	/// Scalable color.
 	/// </summary>
 	[Serializable]
-	public class ScalableColor : IScalableValue<Color>
+	public class ScalableColor : IScalableValue<Color>, IValue<Color>, IValue
 	{
 		/// <summary>
 		/// Color source type.

@@ -6,7 +6,7 @@ namespace CoreFoundation
 	/// Scalable float.
 	/// </summary>
 	[System.Serializable]
-	public class ScalableFloat : IScalableValue<float>
+	public class ScalableFloat : IScalableValue<float>, IValue<float>, IValue
 	{
 		/// <summary>
 		/// Float source type.

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
-using CoreFoundation.Extension;
 using CoreFoundation.Helpers;
 
 namespace CoreFoundation.Assets

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Object = UnityEngine.Object;
-using CoreFoundation.Extension;
 using CoreFoundation.Helpers;
 
 namespace CoreFoundation.Assets

@@ -38,8 +38,9 @@ namespace CoreFoundation.Helpers {
             for (int i = 0; i < assemblys.Length; ++i) {
                 var assembly = assemblys[i];
                 var assemblyName = assembly.GetName();
-                // Dictionary.Add throws if two loaded assemblies share a simple name, which aborts
-                // the whole refresh and leaves the caches partly filled.
+                // A second assembly with the same simple name (one file loaded twice, as a test host
+                // does) is skipped: the first one enumerated wins, as for types.
+                if (assemblyMap.ContainsKey(assemblyName.Name)) continue;
                 assemblyMap.Add(assemblyName.Name, assembly);
 
                 Type[] types = null;

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using UnityEngine;
 
-using CoreFoundation.Extension;
 using CoreFoundation.Helpers;
 
 namespace CoreFoundation.Assets.Bundle {

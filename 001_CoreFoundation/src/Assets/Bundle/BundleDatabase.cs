@@ -6,7 +6,6 @@ using System.Linq;
 using System.Collections.Generic;
 
 using CoreFoundation.Helpers;
-using CoreFoundation.Extension;
 
 namespace CoreFoundation.Assets.Bundle {
     [System.Serializable]

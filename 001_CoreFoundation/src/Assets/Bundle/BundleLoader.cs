@@ -537,8 +537,11 @@ namespace CoreFoundation.Assets.Bundle
                 }
 
                 // Preloads go through the same queue as any other request, so ones that share
-                // dependencies with the shared packages reuse those proxies.
+                // dependencies with the shared packages reuse those proxies; one already loaded
+                // has dropped its handle and is skipped.
                 var bundle = RequestLoadBundleAsyncImpl(bundleInfo);
+                if(bundle.Handle == null)
+                    continue;
                 var bundlePair = new TPair<string, BundleHandle>(bundleInfo.Name, bundle.Handle);
                 preloadsList.Add(bundlePair);
             }

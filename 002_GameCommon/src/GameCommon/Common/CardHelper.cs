@@ -361,15 +361,16 @@ namespace GameCommon.Common
 				case ComboCardType.Straight:
 				case ComboCardType.StraightFlush:
 					SortByCombo(cards, type);
-					byte jokerColor = (byte)(cards[0] & 0x30);
+					byte jokerColor = (byte)((cards[0] >> 0x04) & 0x03);
 					int cardCount = cards.Count;
 					int jokerIndex = 0;
 					// Gaps between neighbouring ranks are filled from the top down. Example:
 					// K,J,10,9 plus one joker gives a gap of 13-11-1=1, so the joker becomes Q.
+					// An ace after another card is the low ace SortByCombo moved last, so it counts as 1.
 					for (int i = 0; i < cardCount - 1; i++)
 					{
 						byte curCard = cards[i];
-						int leftStrait = ((curCard & 0x0f) - (cards[i + 1] & 0x0f) - 1);
+						int leftStrait = ((curCard & 0x0f) - ((cards[i + 1] & 0x0f) == 0x0e ? 0x01 : (cards[i + 1] & 0x0f)) - 1);
 						if (leftStrait == 0)
 						{
 							continue;

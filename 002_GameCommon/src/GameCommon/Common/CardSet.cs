@@ -132,6 +132,10 @@ namespace GameCommon.Common
 				int numberIndex = card & 0x0f;
 				if (((card >> 0x04) & 0x0c) != 0) 
 				{
+					if (numberCounts[JokerNumber] == 0)
+					{
+						continue;
+					}
 					numberCounts[JokerNumber] -= 1;
 					if ((jokerMask & 0xc0) == (card & 0xc0))
 					{

@@ -382,7 +382,7 @@ namespace GameCommon.Common
                     if (currentNumberLength + i + 1 == 3)
                     {
                         //collect pairs
-                        for (int pairNumberIndex = 1; pairNumberIndex < numberCount; ++pairNumberIndex)
+                        for (int pairNumberIndex = 2; pairNumberIndex < numberCount; ++pairNumberIndex)
                         {
                             // Indices 1 and 14 are skipped against each other as well as the same
                             // number, so one rank cannot form both parts.
@@ -414,7 +414,7 @@ namespace GameCommon.Common
                             if (left + 1 == 3)
                             {
                                 //collect pairs
-                                for (int pairNumberIndex = 1; pairNumberIndex < numberCount; ++pairNumberIndex)
+                                for (int pairNumberIndex = 2; pairNumberIndex < numberCount; ++pairNumberIndex)
                                 {
                                     if (pairNumberIndex == currentNumberIndex || (pairNumberIndex == 14 && currentNumberIndex == 1)
                                         || (pairNumberIndex == 1 && currentNumberIndex == 14))

@@ -130,25 +130,33 @@ namespace GameCommon.Common
 			{
 				byte[] colorCounts = colorsCounts[i];
 				int numberCount = colorCounts.Length;
-				// Per suit, five-card straights are taken greedily from the low end, then a
-				// three-card straight must remain. Exactly two fives and one three are needed
-				// overall.
-				Array.Copy(colorCounts, numberCountCache, numberCount);
-				for (int j = 0x01; j < numberCount - 0x05; j++)
+				// A suit's card count fixes its straights: fives, and a three when three cards are
+				// left over. Each start of the first five is tried on fresh counts, and the rest must
+				// hold the others. Exactly two fives and one three are needed overall.
+				int fives = cardSet.ColorCounts[i] / 0x05;
+				int threes = (cardSet.ColorCounts[i] % 0x05) / 0x03;
+				for (int j = 0x01; j <= numberCount - 0x05; j++)
 				{
-					int straightEndCardCount = TakeStraight(numberCountCache, j, 5);
-					if (straightEndCardCount == -1)
+					Array.Copy(colorCounts, numberCountCache, numberCount);
+					if (fives > 0)
 					{
-						if (TakeStraight(numberCountCache, j, 3) != -1)
+						int straightEndCardCount = TakeStraight(numberCountCache, j, 5);
+						if (straightEndCardCount == -1)
 						{
-							count++;
+							break;
 						}
-						break;
-					}
-					else
-					{
 						j = straightEndCardCount - 5 + 1;
-						count1++;
+					}
+					bool isSplit = (fives < 2 || TakeStraight(numberCountCache, 0x01, 5) != -1)
+						&& (threes == 0 || TakeStraight(numberCountCache, 0x01, 3) != -1);
+					if (isSplit)
+					{
+						count += threes;
+						count1 += fives;
+					}
+					if (isSplit || fives == 0)
+					{
+						break;
 					}
 				}
 			}
@@ -186,7 +194,7 @@ namespace GameCommon.Common
 			byte[] numberCounts = cardSet.NumberCounts;
 
 			int numberCount = numberCounts.Length;
-			for (int i = 0x01; i < numberCount - 0x05; i++)
+			for (int i = 0x01; i <= numberCount - 0x05; i++)
 			{
 				// Each start for the first straight is tried on fresh counts. A second five-card
 				// straight is then taken from the rest, and the remaining three must form a
@@ -198,7 +206,7 @@ namespace GameCommon.Common
 					return false;
 				}
 				i = straightEndCardCount - 5 + 1;
-				for (int j = 0x01; j < numberCount - 0x05; j++)
+				for (int j = 0x01; j <= numberCount - 0x05; j++)
 				{
 					Array.Copy(numberCountCache, numberCountCache1, numberCount);
 					int jStraightEndCardCount = TakeStraight(numberCountCache1, j, 0x05);
