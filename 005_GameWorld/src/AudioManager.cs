@@ -37,7 +37,7 @@ namespace GameWorld
 
         public void PlayAudio(FullCardType type, int sex)
         {
-            if (type == FullCardType.NoType)
+            if (type == FullCardType.Unknown)
                 return;
 
             // Full card types map in reverse from index 18. For example, type 3 plays clip 15.
@@ -63,7 +63,7 @@ namespace GameWorld
             }
             else
             {
-                if (!GameWorld.localPlayer.Male)
+                if (GameWorld.localPlayer.Male)
                 {
                     clip = maleAudio[idx];
                 }

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using CoreFoundation;
 using CoreFoundation.Utilities;
 using CoreFoundation.Helpers;
-using GameCommon.Net.Protocol;
 using UISystem;
 
 namespace GameWorld

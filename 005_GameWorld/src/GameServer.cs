@@ -264,7 +264,7 @@ namespace GameWorld
             {
                 case NetLogType.Debug:
                     break;
-                case NetLogType.Info:
+                case NetLogType.Verbose:
                     Debug.Log(content);
                     break;
                 case NetLogType.Warning:

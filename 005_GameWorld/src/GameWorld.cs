@@ -10,7 +10,6 @@ using GameCommon.Helpers;
 using GameProtocol.Protocols;
 using GameWorld.Utilities;
 using GameCommon.Net;
-using GameWorld.Snapshots;
 using GameWorld.UI.Elements;
 using CoreFoundation.Utilities;
 
@@ -747,34 +746,24 @@ namespace GameWorld
             var data=new MessageBoxData();
             switch(reason)
             {
-                case NetDisconnectReason.ConnectFail:
-                case NetDisconnectReason.ConnectError:
+                case NetDisconnectReason.ConnectionFailed:
+                case NetDisconnectReason.SendError:
+                case NetDisconnectReason.ReceiveError:
                     data.message="连接服务器失败，是否重新连接？";
                     break;
-                case NetDisconnectReason.ConnectTimeout:
+                case NetDisconnectReason.Timeout:
                     needReconnct=false;
-                    // Connection and transfer timeouts share one counter, which is reset only in
-                    // OnConnected. The first timeout reconnects silently; the second and later
-                    // show the dialog.
-                    ++reconnectCount;
-                    data.message="连接服务器失败，是否重新连接？";
-                    break;
-                case NetDisconnectReason.TransferTimeout:
-                    needReconnct=false;
+                    // The counter is reset only in OnConnected. The first timeout reconnects
+                    // silently; the second and later show the dialog.
                     ++reconnectCount;
                     data.message="连接服务器超时，是否重新连接？";
                     break;
-                case NetDisconnectReason.PeerActive:
+                case NetDisconnectReason.RemoteClosed:
                     data.message="服务器已关闭，是否尝试重新连接？";
                     break;
-                case NetDisconnectReason.HeartbeatTimeout:
-                    // A heartbeat timeout reconnects at once with no dialog and leaves
-                    // reconnectCount unchanged.
-                    GameServer.Instance.RequestConnect();
-                    return;
             }
 
-            // needReconnct is false only for the two timeout reasons, so every other reason goes
+            // needReconnct is false only for a timeout, so every other reason goes
             // straight to the retry or quit dialog.
             if(!needReconnct && reconnectCount==1)
             {

@@ -10,7 +10,7 @@ namespace GameWorld
 {
     public static class XPayHelper
     {
-        private const string ORDER_URL = "http://api2.xiaoxiaopay.com:7500/order/";
+        private static string ORDER_URL { get { return CoreFoundation.App.GetAppArg("PayUrl"); } }
 
         public static IEnumerator Pay(string name, string orderId, double price, int paytype, string notifyurl, string returnurl, Action<OrderReturnModel> callback)
         {

@@ -2,8 +2,6 @@ using GameCommon;
 using GameCommon.Helpers;
 using GameCommon.Net;
 using GameProtocol.Protocols;
-using GameWorld.UI.Panels;
-using PlatformAdapter;
 using UISystem;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 namespace GameWorld.UI
 {
     using GameProtocol.Protocols;
-    using GameWorld.UI.Elements;
+    using global::GameWorld.UI.Elements;
     using System;
     using UISystem;
     using UnityEngine.UI;

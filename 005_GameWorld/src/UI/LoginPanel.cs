@@ -4,11 +4,11 @@ namespace GameWorld.UI
     using System.Collections.Generic;
     using CoreFoundation;
     using GameProtocol.Protocols;
-    using GameWorld.UI.Elements;
+    using global::GameWorld.UI.Elements;
     using UISystem;
     using UnityEngine;
     using UnityEngine.UI;
-    using GameWorld.Utilities;
+    using global::GameWorld.Utilities;
     using CoreFoundation.Helpers;
     using CoreFoundation.Utilities;
     using DG.Tweening;

@@ -5,12 +5,12 @@ namespace GameWorld.UI
     using System.Collections.Generic;
     using CoreFoundation;
     using GameProtocol.Protocols;
-    using GameWorld.Object;
-    using GameWorld.UI.Elements;
+    using global::GameWorld.Object;
+    using global::GameWorld.UI.Elements;
     using UISystem;
     using UnityEngine;
     using UnityEngine.UI;
-    using GameWorld.Utilities;
+    using global::GameWorld.Utilities;
     using DG.Tweening.Core;
     using CoreFoundation.Utilities;
 

@@ -230,7 +230,7 @@ namespace GameWorld.UI
 			argMap.Add("title",string.Format("江南十三水【{0}人场】", PeopleCount));
 			argMap.Add("desc",sb.ToString());
 			
-			bool result = PlatformSDKManager.Command("inviteFriends", argMap);
+			bool result = PlatformSDKManager.Command("inviteFriends", argMap, null);
 			if (!result)
 			{
 				MessageBoxData msgData = new MessageBoxData();
@@ -276,7 +276,7 @@ namespace GameWorld.UI
 			Dictionary<string,string> argMap = new Dictionary<string, string>();
 			argMap.Add("path",sspath);
 	
-			bool result = PlatformSDKManager.Command("shareGameResult", argMap);
+			bool result = PlatformSDKManager.Command("shareGameResult", argMap, null);
 			if (!result)
 			{
 				MessageBoxData msgData = new MessageBoxData();
@@ -669,7 +669,7 @@ namespace GameWorld.UI
 				boxData.cancelName = "确认";
 				GameWorld.Instance.ShowMessage(boxData);
 			}
-			else if (message.Result == ConfirmRoundResponse.Types.Result.Success)
+			else if (message.Result == ConfirmRoundResponse.Types.Result.Succeed)
 			{
 				if (putCardElement != null)
 					putCardElement.HideElement(true);
@@ -685,7 +685,7 @@ namespace GameWorld.UI
 			List<byte> cardList = CardHelper.ExtractCardList(data.Mask1, data.Mask2);
 			elem.ShowEqual(clrInfo.grandSlamDict, clrInfo.allGrandSlam);
 			EqualResultElement temp = elem.ResultElement;
-			if (clrInfo.fullTye == FullCardType.None)
+			if (clrInfo.fullTye == FullCardType.Unknown)
 			{
 				temp.ShowElement();
 				// The 13 extracted cards are split as head 0..2 (3 cards), middle 3..7 (5 cards)

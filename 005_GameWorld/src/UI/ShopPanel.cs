@@ -270,7 +270,7 @@ namespace GameWorld.UI
                 {
                     MessageBoxData msgData = new MessageBoxData();
                     msgData.enterName = "确认";
-                    msgData.message = $"购买{result.Product.Name}失败！\r\b" +
+                    msgData.message = $"购买{result.Product.Name}失败！\r\n" +
                                       $"订单号：{result.OrderId}\r\n原因：{result.Result}";
                     GameWorld.Instance.ShowMessage(msgData);
                 }

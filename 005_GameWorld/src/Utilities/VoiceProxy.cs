@@ -69,7 +69,7 @@ namespace GameWorld.Utilities
             data.Add("nickName", name);
             data.Add("roomId", roomId);
             string content = PlatformSDKManager.MapToContent(data);
-            PlatformSDKManager.Command("YaYaLoginBinding", content);
+            PlatformSDKManager.Command("YaYaLoginBinding", content, null);
         }
 
         public static bool StartVoiceRecord(string custom)
@@ -79,7 +79,7 @@ namespace GameWorld.Utilities
             strBuilder.Append(filePath);
             strBuilder.Append(DateTime.Now.Ticks);
             strBuilder.Append(".amr");
-            var ret = PlatformSDKManager.Command("YaYaStartVoiceRecord", strBuilder.ToString());
+            var ret = PlatformSDKManager.Command("YaYaStartVoiceRecord", strBuilder.ToString(), null);
             if (ret)
             {
                 curRecordcustom = custom;
@@ -89,7 +89,7 @@ namespace GameWorld.Utilities
         public static bool StopVoiceRecord(string custom)
         {
             Debug.Log("StopVoiceRecord");
-            var ret = PlatformSDKManager.Command("YaYaStopVoiceRecord");
+            var ret = PlatformSDKManager.Command("YaYaStopVoiceRecord", null);
             if (ret)
             {
                 curRecordcustom = custom;
@@ -100,7 +100,7 @@ namespace GameWorld.Utilities
         {
             Debug.Log("CancelVoiceRecord");
             curRecordcustom = null;
-            return PlatformSDKManager.Command("YaYaStopVoiceRecord");
+            return PlatformSDKManager.Command("YaYaStopVoiceRecord", null);
         }
         public static void StartPlayVoiceByUrl(string url)
         {
@@ -117,7 +117,7 @@ namespace GameWorld.Utilities
             {
                 Debug.LogError("StartPlayVoiceByUrl  : curPlayVoice is playing! : " + (String.IsNullOrEmpty(waitPlayVoice) ? "null" : waitPlayVoice));
             }
-            else if (PlatformSDKManager.Command("YaYaStartPlayVoiceByUrl", waitPlayVoice))
+            else if (PlatformSDKManager.Command("YaYaStartPlayVoiceByUrl", waitPlayVoice, null))
             {
                 playingVoice = waitPlayVoice;
                 waitPlayVoice = null;
@@ -127,7 +127,7 @@ namespace GameWorld.Utilities
 
         public static void StopPlayVoice()
         {
-            PlatformSDKManager.Command("YaYaStopPlayVoice");
+            PlatformSDKManager.Command("YaYaStopPlayVoice", null);
         }
 
         #region frame_call
@@ -135,7 +135,7 @@ namespace GameWorld.Utilities
         private static bool SpeechDiscernByUrl(string url)
         {
             Debug.LogError("SpeechDiscernByUrl  :" + url);
-            return PlatformSDKManager.Command("YaYaSpeechDiscernByUrl", url);
+            return PlatformSDKManager.Command("YaYaSpeechDiscernByUrl", url, null);
         }
 
         #endregion

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CoreFoundation;
 using GameProtocol.Protocols;
-using GameWorld.UI.Abstracts;
 using UISystem;
 using UnityEngine;
 using UnityEngine.UI;

@@ -547,7 +547,7 @@ namespace GameWorld.UI.Elements
             if (room.SpecialCard)
             {
                 FullCardType type = FullCardParser.Parse(list);
-                if (type != FullCardType.None)
+                if (type != FullCardType.Unknown)
                 {
                     cardTypeBtns[0].interactable = true;
                     Debug.LogFormat("fullCardType : {0}", type);
@@ -661,7 +661,7 @@ namespace GameWorld.UI.Elements
             {
                 case ComboCardType.Pair:
                     return ComboGenerator.GeneratePairs(cardList);
-                case ComboCardType.TwoPairs:
+                case ComboCardType.TwoPair:
                     return ComboGenerator.GenerateTwoPairs(cardList);
                 case ComboCardType.Three:
                     return ComboGenerator.GenerateThrees(cardList);
@@ -669,9 +669,9 @@ namespace GameWorld.UI.Elements
                     return ComboGenerator.GenerateStraights(cardList);
                 case ComboCardType.Flush:
                     return ComboGenerator.GenerateFlushs(cardList);
-                case ComboCardType.ThreeWithTwo:
+                case ComboCardType.FullHouse:
                     return ComboGenerator.GenerateFullHouses(cardList);
-                case ComboCardType.FourOfKind:
+                case ComboCardType.Quads:
                     return ComboGenerator.GenerateQuads(cardList);
                 case ComboCardType.StraightFlush:
                     return ComboGenerator.GenerateStraightFlushs(cardList);
