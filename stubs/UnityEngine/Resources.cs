@@ -67,7 +67,7 @@ namespace UnityEngine
 			return pick;
 		}
 
-		static Type Kind(string file, Type type)
+		internal static Type Kind(string file, Type type)
 		{
 			string ext = Path.GetExtension(file).ToLowerInvariant();
 			if (type == typeof(Object))
@@ -76,22 +76,29 @@ namespace UnityEngine
 			return type == typeof(Texture) ? typeof(Texture2D) : typeof(Component).IsAssignableFrom(type) ? typeof(GameObject) : type;
 		}
 
-		static Object Create(string file, Type kind, string path)
+		static Object Create(string file, Type kind, string path) => Create(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file), kind, path);
+
+		// From a file's contents (also AssetBundle's entries); a ScriptableObject is read from JSON as JsonUtility does.
+		internal static Object Create(byte[] data, string name, Type kind, string path)
 		{
-			string name = Path.GetFileNameWithoutExtension(file);
 			Object asset;
-			if (kind == typeof(GameObject))
+			if (kind == typeof(GameObject) || typeof(ScriptableObject).IsAssignableFrom(kind))
 			{
-				try { asset = Serializer.ReadView(File.ReadAllText(file), path); }
-				catch (Exception e) when (e is System.Text.Json.JsonException || e is FormatException || e is InvalidOperationException)
+				string json = new StreamReader(new MemoryStream(data), System.Text.Encoding.UTF8, true).ReadToEnd();
+				try
 				{
-					Debug.LogError("Resources: bad view " + path + ": " + e.Message);
+					if (kind == typeof(GameObject)) asset = Serializer.ReadView(json, path);
+					else { asset = ScriptableObject.CreateInstance(kind); JsonUtility.FromJsonOverwrite(json, asset); }
+				}
+				catch (Exception e) when (e is System.Text.Json.JsonException || e is FormatException || e is InvalidOperationException || e is ArgumentException)
+				{
+					Debug.LogError("Resources: bad " + (kind == typeof(GameObject) ? "view " : "asset ") + path + ": " + e.Message);
 					return null;
 				}
 			}
-			else if (kind == typeof(TextAsset)) asset = new TextAsset(File.ReadAllBytes(file));
-			else if (kind == typeof(Texture2D)) { Texture2D t = new Texture2D(0, 0); t.LoadImage(File.ReadAllBytes(file)); if (new FileInfo(file).Length == 0) t.w = t.h = 0; asset = t; }
-			else if (kind == typeof(Sprite)) asset = Sprite.Create((Texture2D)Create(file, typeof(Texture2D), path), new Rect(0, 0, 0, 0), new Vector2(0.5f, 0.5f));
+			else if (kind == typeof(TextAsset)) asset = new TextAsset(data);
+			else if (kind == typeof(Texture2D)) { Texture2D t = new Texture2D(0, 0); t.LoadImage(data); if (data.Length == 0) t.w = t.h = 0; asset = t; }
+			else if (kind == typeof(Sprite)) asset = Sprite.Create((Texture2D)Create(data, name, typeof(Texture2D), path), new Rect(0, 0, 0, 0), new Vector2(0.5f, 0.5f));
 			else if (kind == typeof(AudioClip)) asset = new AudioClip();
 			else return null;
 			asset.name = name;

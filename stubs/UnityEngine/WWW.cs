@@ -59,9 +59,32 @@ namespace UnityEngine
 				return tex;
 			}
 		}
-		// Bundles are not read yet: always null.
-		public AssetBundle assetBundle => null;
-		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) => new WWW(url);
+		AssetBundle bundle;
+		bool bundleRead;
+		uint bundleCrc;
+		string cacheFile;
+		// The data read as a bundle, once; null while loading, after an error or for data that is no bundle.
+		public AssetBundle assetBundle
+		{
+			get
+			{
+				if (!done || failure != null) return null;
+				if (!bundleRead)
+				{
+					bundleRead = true;
+					bundle = AssetBundle.LoadFromMemory(data, bundleCrc);
+					if (bundle != null && cacheFile != null) { Directory.CreateDirectory(Path.GetDirectoryName(cacheFile)); File.WriteAllBytes(cacheFile, data); }
+				}
+				return bundle;
+			}
+		}
+		// Kept by url and version under temporaryCachePath: a cached version is read from there, a new one is stored once it reads as a bundle.
+		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc)
+		{
+			string file = Path.Combine(Application.temporaryCachePath, "Bundles", Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(url))) + "_" + hash);
+			bool cached = File.Exists(file);
+			return new WWW(cached ? new Uri(file).AbsoluteUri : url) { bundleCrc = crc, cacheFile = cached ? null : file };
+		}
 		public void Dispose() { }
 
 		void Fetch(string address, byte[] postData, Dictionary<string, string> headers)
