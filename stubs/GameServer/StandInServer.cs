@@ -58,6 +58,7 @@ namespace GameServerStub
         private Thread thread;
         private volatile bool running;
         private long nextId = 100000, nextOrder;
+        private Action unregister;
 
         /// <summary>Id of the last order made by PayProductRequest (for a test that then calls MarkPaid).</summary>
         public static string LastOrderId { get; private set; }
@@ -66,26 +67,26 @@ namespace GameServerStub
         {
             if (current != null) throw new InvalidOperationException("a stand-in server already runs in this process");
             current = this;
-            PBHelper.Register<LoginRequest>(OnLogin);
-            PBHelper.Register<LogoutRequest>(OnLogout);
-            PBHelper.Register<CreateRoomRequest>(OnCreateRoom);
-            PBHelper.Register<QueryRoomRequest>(OnQueryRoom);
-            PBHelper.Register<EnterRoomRequest>(OnEnterRoom);
-            PBHelper.Register<LeaveRoomRequest>((l, m) => Call(l, a =>
+            On<LoginRequest>(OnLogin);
+            On<LogoutRequest>(OnLogout);
+            On<CreateRoomRequest>(OnCreateRoom);
+            On<QueryRoomRequest>(OnQueryRoom);
+            On<EnterRoomRequest>(OnEnterRoom);
+            On<LeaveRoomRequest>((l, m) => Call(l, a =>
             {
                 if (a.Room != null) a.Room.Leave(a);
                 else l.Send(new LeaveRoomResponse { Result = LeaveRoomResponse.Types.Result.Left, PlayerId = a.Id });
             }));
-            PBHelper.Register<DismissRoomConfirm>((l, m) => Call(l, a => a.Room?.Vote(a, m.Agree)));
-            PBHelper.Register<ConfirmRoundRequest>(OnConfirmRound);
-            PBHelper.Register<ReadyRoundRequest>(OnReadyRound);
-            PBHelper.Register<ChatContentRequest>((l, m) => Call(l, a => a.Room?.Broadcast(new ChatContentMessage { PlayerId = a.Id, Content = m.Content })));
-            PBHelper.Register<TakeNoticeRequest>((l, m) => l.Send(new TakeNoticeResponse { Content = NoticeText }));
-            PBHelper.Register<TakeRecordRequest>(OnTakeRecord);
-            PBHelper.Register<TakeProductsRequest>((l, m) => Call(l, a => l.Send(Products(a))));
-            PBHelper.Register<ChangeRefCodeRequest>(OnChangeRefCode);
-            PBHelper.Register<PayProductRequest>(OnPayProduct);
-            PBHelper.Register<ShareToTimelineRequest>((l, m) => { });
+            On<DismissRoomConfirm>((l, m) => Call(l, a => a.Room?.Vote(a, m.Agree)));
+            On<ConfirmRoundRequest>(OnConfirmRound);
+            On<ReadyRoundRequest>(OnReadyRound);
+            On<ChatContentRequest>((l, m) => Call(l, a => a.Room?.Broadcast(new ChatContentMessage { PlayerId = a.Id, Content = m.Content })));
+            On<TakeNoticeRequest>((l, m) => l.Send(new TakeNoticeResponse { Content = NoticeText }));
+            On<TakeRecordRequest>(OnTakeRecord);
+            On<TakeProductsRequest>((l, m) => Call(l, a => l.Send(Products(a))));
+            On<ChangeRefCodeRequest>(OnChangeRefCode);
+            On<PayProductRequest>(OnPayProduct);
+            On<ShareToTimelineRequest>((l, m) => { });
 
             server = NetManager.CreateServer(AppIdentifier);
             server.Listen(this);
@@ -102,6 +103,8 @@ namespace GameServerStub
             thread?.Join();
             pay?.Stop();
             NetManager.StopServer(AppIdentifier);
+            unregister?.Invoke();
+            unregister = null;
             current = null;
         }
 
@@ -116,6 +119,13 @@ namespace GameServerStub
             var done = new TaskCompletionSource<bool>();
             self.posted.Enqueue(() => done.SetResult(self.Deliver(orderId)));
             return done.Task.Wait(5000) && done.Task.Result;
+        }
+
+        // Handlers are taken back on Stop, so a later server (or test) in this process gets the messages alone.
+        private void On<T>(Action<INetLinker, T> callback) where T : IMessage
+        {
+            PBHelper.Register(callback);
+            unregister += () => PBHelper.Unregister(callback);
         }
 
         private void Run()
