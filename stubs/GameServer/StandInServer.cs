@@ -18,6 +18,8 @@ namespace GameServerStub
     public sealed class StandInServer : INetListener
     {
         public const string AppIdentifier = "BGame";
+        /// <summary>An account with this many unpaid orders gets no new one (PayProductResponse without an order id).</summary>
+        public const int MaxUnpaidOrders = 3;
         public const string NoticeText = "Local stand-in server: accounts, rooms and records live in memory until it stops.";
 
         internal sealed class Account
@@ -44,7 +46,7 @@ namespace GameServerStub
         {
             new ProductInfo { Id = 1, Type = ProductType.Silver, Name = "60 silver", Amount = 60, Price = 6 },
             new ProductInfo { Id = 2, Type = ProductType.Silver, Name = "320 silver", Amount = 320, Price = 30 },
-            new ProductInfo { Id = 3, Type = ProductType.Fumonth, Name = "Month card", Amount = 1, Price = 30 },
+            new ProductInfo { Id = 3, Type = ProductType.Fumonth, Name = "Month card", Amount = 30, Price = 30 }, // Fumonth: days (the shop shows Amount * rate as days)
         };
 
         private readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
@@ -381,8 +383,11 @@ namespace GameServerStub
             Call(linker, account =>
             {
                 var product = Array.Find(products, p => p.Id == request.Id);
-                if (product == null)
+                int unpaid = 0;
+                foreach (var o in current.orders.Values) if (o.Owner == account && !o.Paid) unpaid++;
+                if (product == null || unpaid >= MaxUnpaidOrders)
                 {
+                    Log("no order for {0}: product {1}, {2} unpaid orders open", account.Name, request.Id, unpaid);
                     linker.Send(new PayProductResponse());
                     return;
                 }
@@ -403,13 +408,13 @@ namespace GameServerStub
             Send(account, new PayProductResult { Product = order.Product, OrderId = order.Id });
             if (order.Product.Type == ProductType.Silver)
             {
-                account.Coin += order.Product.Amount;
+                account.Coin += order.Product.Amount + (int)Math.Ceiling(order.Product.Amount * RefRate(account));
                 Send(account, new CoinChangedMessage { Coin = account.Coin });
             }
             else
             {
                 var from = account.Vip > DateTime.Now.Ticks ? new DateTime(account.Vip) : DateTime.Now;
-                account.Vip = from.AddMonths(order.Product.Amount).Ticks;
+                account.Vip = from.AddDays(order.Product.Amount * (1 + RefRate(account))).Ticks;
                 Send(account, new VIPChangedMessage { Time = account.Vip });
             }
             Log("order {0} marked paid by a test", orderId);

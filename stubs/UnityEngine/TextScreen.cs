@@ -183,8 +183,12 @@ namespace UnityEngine
 
         private static void Send<T>(GameObject go, Action<T> call) where T : class
         {
+            // As the event system does: a handler's exception is logged and the frame goes on.
             foreach (T h in Handlers<T>(go))
-                call(h);
+            {
+                try { call(h); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
     }
 }
