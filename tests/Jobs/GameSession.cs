@@ -54,6 +54,17 @@ namespace Tests.Jobs
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
 
+        public const string LoginForm = "Launcher/UIRoot/LoginPanel/Content/";
+
+        /// <summary>On the built-in login screen: types account and password, clicks Register (or Log in), waits for the main panel.</summary>
+        public static string SignIn(Client client, string account, string password = "pw", bool register = true)
+        {
+            client.WaitFor(LoginForm + "BuiltIn/Register");
+            client.Type("type " + LoginForm + "Account " + account, "type " + LoginForm + "Password " + password,
+                "click " + LoginForm + "BuiltIn/" + (register ? "Register" : "Login"));
+            return client.WaitFor("MainPanel/Player/Nick: \"" + account + "\"");
+        }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -98,6 +109,17 @@ namespace Tests.Jobs
         /// <summary>Types `show` until the screen holds every text given; returns that screen.</summary>
         public string WaitFor(params string[] texts)
         {
+            return WaitUntil(s => Array.TrueForAll(texts, s.Contains), "showed " + string.Join(", ", texts));
+        }
+
+        /// <summary>Types `show` until a screen holds `shown` (an anchor that proves the screen was printed) but none of `gone`.</summary>
+        public string WaitGone(string shown, params string[] gone)
+        {
+            return WaitUntil(s => s.Contains(shown) && !Array.Exists(gone, s.Contains), "lost " + string.Join(", ", gone));
+        }
+
+        private string WaitUntil(Predicate<string> done, string what)
+        {
             var deadline = DateTime.Now.AddSeconds(20);
             string screen = "";
             while (DateTime.Now < deadline && !process.HasExited)
@@ -105,9 +127,9 @@ namespace Tests.Jobs
                 Type("show");
                 Thread.Sleep(400);
                 lock (output) { screen = output.ToString(read, output.Length - read); read = output.Length; }
-                if (Array.TrueForAll(texts, t => screen.Contains(t))) return screen;
+                if (done(screen)) return screen;
             }
-            Assert.Fail("screen never showed " + string.Join(", ", texts) + "\n--- screen:\n" + screen + "\n--- log:\n" + Log);
+            Assert.Fail("screen never " + what + "\n--- screen:\n" + screen + "\n--- log:\n" + Log);
             return screen;
         }
 

@@ -242,9 +242,10 @@ namespace GameWorld.UI
             {
                 var ppr = requestData as PayProductResponse;
                 // An empty order id means the server did not create an order, so no payment is
-                // started.
+                // started and the wait ends here.
                 if(string.IsNullOrEmpty(ppr.OrderId))
                 {
+                    GameWorld.Instance.AcquireMessage(PayProductResponse.Descriptor);
                     MessageBoxData msgData = new MessageBoxData();
                     msgData.enterName = "确认";
                     msgData.message = "生成订单失败！";
