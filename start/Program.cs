@@ -38,7 +38,9 @@ namespace Start
             audio.AddComponent<AudioSource>();
             var music = new GameObject("Music");
             music.transform.SetParent(audio.transform);
-            music.AddComponent<AudioSource>();
+            var musicSource = music.AddComponent<AudioSource>();
+            musicSource.clip = Resources.Load<AudioClip>("Audio/Music");
+            musicSource.loop = true;
             JsonUtility.FromJsonOverwrite("{\"maleAudio\":" + Clips("Male", 33) + ",\"femaleAudio\":" + Clips("Female", 33)
                 + ",\"commonAudio\":" + Clips("Common", 8) + ",\"backGroundAudioSource\":{\"ref\":\"AudioManager/Music\"}}",
                 audio.AddComponent<GameWorld.AudioManager>());

@@ -41,10 +41,10 @@ namespace GameServerStub
             return new Room(server, mask);
         }
 
-        private Room(StandInServer server, int mask)
+        private Room(StandInServer server, int mask, int id = 0)
         {
             this.server = server;
-            Id = server.NewRoomId();
+            Id = id != 0 ? id : server.NewRoomId();
             ModeMask = mask;
             int seats = mask & 0xf;
             RoundCount = ((mask >> 4) & 0xf) * 10;
@@ -309,6 +309,8 @@ namespace GameServerStub
             }
             Broadcast(message);
             server.CloseRoom(this, record);
+            // A game played to its end leaves the room open under its number, empty, for Renew (enter it again).
+            if (!dismissed) server.OpenRoom(new Room(server, ModeMask, Id) { OwnerId = OwnerId });
         }
         #endregion
 

@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Google.Protobuf;
@@ -20,7 +22,7 @@ namespace GameServerStub
         public const string AppIdentifier = "BGame";
         /// <summary>An account with this many unpaid orders gets no new one (PayProductResponse without an order id).</summary>
         public const int MaxUnpaidOrders = 3;
-        public const string NoticeText = "Local stand-in server: accounts, rooms and records live in memory until it stops.";
+        public const string NoticeText = "Local stand-in server: rooms and records live in memory until it stops; accounts are kept in its file.";
 
         internal sealed class Account
         {
@@ -61,14 +63,18 @@ namespace GameServerStub
         private volatile bool running;
         private long nextId = 100000, nextOrder;
         private Action unregister;
+        private string store;
 
         /// <summary>Id of the last order made by PayProductRequest (for a test that then calls MarkPaid).</summary>
         public static string LastOrderId { get; private set; }
 
-        public void Start(int port, int payPort)
+        /// <summary>store: the file that keeps the accounts across a stop and start (none if null).</summary>
+        public void Start(int port, int payPort, string store = null)
         {
             if (current != null) throw new InvalidOperationException("a stand-in server already runs in this process");
             current = this;
+            this.store = store;
+            LoadAccounts();
             On<LoginRequest>(OnLogin);
             On<LogoutRequest>(OnLogout);
             On<CreateRoomRequest>(OnCreateRoom);
@@ -107,7 +113,29 @@ namespace GameServerStub
             NetManager.StopServer(AppIdentifier);
             unregister?.Invoke();
             unregister = null;
+            SaveAccounts();
             current = null;
+        }
+
+        // One string array an account: id, name, token, nick, icon, coin, referral code, VIP end (ticks).
+        private void LoadAccounts()
+        {
+            if (store == null || !File.Exists(store)) return;
+            foreach (var a in JsonSerializer.Deserialize<string[][]>(File.ReadAllText(store)))
+            {
+                var account = new Account { Id = long.Parse(a[0]), Name = a[1], Token = a[2], Nick = a[3], Icon = a[4], Coin = int.Parse(a[5]), RefCode = int.Parse(a[6]), Vip = long.Parse(a[7]) };
+                accounts[account.Name] = account;
+                nextId = Math.Max(nextId, account.Id);
+            }
+        }
+
+        private void SaveAccounts()
+        {
+            if (store == null) return;
+            var list = new List<string[]>();
+            foreach (var a in accounts.Values)
+                list.Add(new[] { a.Id.ToString(), a.Name, a.Token, a.Nick, a.Icon, a.Coin.ToString(), a.RefCode.ToString(), a.Vip.ToString() });
+            File.WriteAllText(store, JsonSerializer.Serialize(list));
         }
 
         /// <summary>
@@ -165,6 +193,11 @@ namespace GameServerStub
             return id;
         }
 
+        internal void OpenRoom(Room room)
+        {
+            rooms.Add(room.Id, room);
+        }
+
         internal void CloseRoom(Room room, RecordInfo record)
         {
             rooms.Remove(room.Id);
@@ -215,7 +248,7 @@ namespace GameServerStub
             string flag;
             bool register = request.Datas.TryGetValue("Register", out flag) && flag == "True";
             var response = new LoginResponse();
-            response.Datas["RoomPrice"] = "0";
+            response.Datas["RoomPrice"] = "1";
             response.Datas["GameModeMask"] = "15";
             if (register) response.Datas["Register"] = "True";
             Account account;
@@ -241,6 +274,7 @@ namespace GameServerStub
                 account.Nick = request.Datas.TryGetValue("Nick", out nick) && nick != "" ? nick : request.Account;
                 if (request.Datas.TryGetValue("Icon", out icon)) account.Icon = icon;
                 self.accounts.Add(account.Name, account);
+                self.SaveAccounts();
             }
             Account previous;
             if (self.online.TryGetValue(linker, out previous) && previous != account) self.Unbind(linker);

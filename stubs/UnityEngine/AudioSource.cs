@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (not the real engine): AudioSource, which writes what it plays to standard error
+// Stand-in for the Unity engine (not the real engine): AudioSource, which writes what it plays and stops to standard error
 using System;
 
 namespace UnityEngine
@@ -31,7 +31,11 @@ namespace UnityEngine
 			started = true;
 			if (m_PlayOnAwake) Play();
 		}
-		public void Stop() => playing = false;
+		public void Stop()
+		{
+			if (playing) lock (Console.Error) Console.Error.WriteLine("[Audio] stop " + m_Clip.name);
+			playing = false;
+		}
 		public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1);
 		public void PlayOneShot(AudioClip clip, float volumeScale)
 		{

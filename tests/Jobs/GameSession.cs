@@ -29,8 +29,10 @@ namespace Tests.Jobs
 
         public void StartServer()
         {
+            // The accounts file lets a stopped and started server know its players again.
+            Directory.CreateDirectory(folder);
             Server = new StandInServer();
-            Server.Start(Port, PayPort);
+            Server.Start(Port, PayPort, Path.Combine(folder, "accounts.json"));
         }
 
         public void StopServer()

@@ -178,6 +178,8 @@ namespace GameWorld.UI
             int fivecolortoken = PlayerPrefs.GetInt("Room_FiveColor", 0);
 
             aaToggle.isOn = aaSaveplayer == 1;
+            // The AA listener is added only below, so the saved choice is copied to isAA here.
+            isAA = aaToggle.isOn;
 
             // 玩法
             headExToggle.isOn = headextoken != 0 && (gameModel & 1) != 0; 
@@ -199,12 +201,14 @@ namespace GameWorld.UI
                 if (horseToggles.Length > horseSave)
                 {        
                     Toggle toggle = horseToggles[horseSave];
+                    toggle.isOn = true;
                     OnHorseChanged(toggle);
                 }
                 else if (horseToggles.Length > 0)
                 {
                  
                     Toggle toggle = horseToggles[0];
+                    toggle.isOn = true;
                     OnHorseChanged(toggle);
                 }
             }
