@@ -26,7 +26,7 @@ namespace Tests.Jobs
 
         static void Buy(Client client, int item)
         {
-            client.Type("click " + Shop + "Items/Item" + item, "click " + Shop + "PayTypePopup/WeChat");
+            client.Type("click " + Shop + "Items/Item" + item, "click " + Shop + "PayTypePopup/Type1");
         }
 
         static void CloseBox(Client client, string message)
