@@ -70,7 +70,7 @@ namespace UnityEngine
 		{
 			List<T> list = new List<T>();
 			for (int i = 0; i < entries.Count; i++)
-				if (Load(i, typeof(Object)) is Object o && Adapt(o, typeof(T)) is T t) list.Add(t);
+				if (Load(i, typeof(Object)) is Object o && Resources.Adapt(o, typeof(T)) is T t) list.Add(t);
 			return list.ToArray();
 		}
 
@@ -98,13 +98,7 @@ namespace UnityEngine
 				if (asset == null) return null;
 				loaded[key] = new WeakReference(asset);
 			}
-			return Adapt(asset, type);
-		}
-
-		static Object Adapt(Object asset, Type type)
-		{
-			if (asset is GameObject g && typeof(Component).IsAssignableFrom(type)) return g.GetComponent(type);
-			return type.IsInstanceOfType(asset) ? asset : null;
+			return Resources.Adapt(asset, type);
 		}
 
 		static AssetBundle Read(byte[] data, uint crc, string source)

@@ -39,9 +39,15 @@ namespace UnityEngine
 					if (asset == null) return null;
 					cache[key] = asset;
 				}
-				if (asset is GameObject g && typeof(Component).IsAssignableFrom(type)) return g.GetComponent(type);
-				return type.IsInstanceOfType(asset) ? asset : null;
+				return Adapt(asset, type);
 			}
+		}
+
+		// A view asked for as a component gives that component of its root; otherwise the asset if it is of the type.
+		internal static Object Adapt(Object asset, Type type)
+		{
+			if (asset is GameObject g && typeof(Component).IsAssignableFrom(type)) return g.GetComponent(type);
+			return type.IsInstanceOfType(asset) ? asset : null;
 		}
 
 		static string Locate(string path, Type type)

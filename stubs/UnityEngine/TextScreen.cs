@@ -132,13 +132,7 @@ namespace UnityEngine
             var data = new PointerEventData(EventSystem.current)
             {
                 position = at,
-                pressPosition = at,
                 button = PointerEventData.InputButton.Left,
-                clickCount = 1,
-                clickTime = Time.realtimeSinceStartup,
-                eligibleForClick = true,
-                pointerEnter = go,
-                rawPointerPress = go,
             };
             for (Transform t = go.transform; t != null; t = t.parent)
                 Send<IPointerEnterHandler>(t.gameObject, h => h.OnPointerEnter(data));

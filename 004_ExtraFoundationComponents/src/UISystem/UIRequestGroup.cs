@@ -16,10 +16,6 @@ namespace UISystem
         }
 
         private readonly string name;
-        public string Name
-        {
-            get { return name; }
-        }
 
         public UIRequestGroup(string name)
         {
