@@ -234,19 +234,34 @@ namespace Tests.Jobs
         }
 
         [Fact]
-        public void AQuickPhraseAndATypedMessageShowBesideTheSendersSeatOnBothScreens()
+        public void AQuickPhraseAndATypedMessageShowBesideTheSendersSeatTheTypedOneInBothChatLogsUntilTheNextRoom()
         {
             using (var session = new GameSession())
             {
-                var p = Game(session);
-                p[0].Type("click " + Room + "Chat");
-                p[0].WaitFor("ChatPanel/Quick/3");
-                p[0].Type("click Launcher/UIRoot/ChatPanel/Quick/3");
-                p[1].WaitFor(Room + "Top/Bubble: image Room_Bubble", Room + "Top/Word: \"你拿铁丝上网呢吧？网速这么慢！\"");
-                WaitLog(p[1], "play 23");
-                p[0].Type("click " + Room + "Chat", "type Launcher/UIRoot/ChatPanel/Input hello bob", "click Launcher/UIRoot/ChatPanel/Send");
-                p[1].WaitFor(Room + "Top/Word: \"hello bob\"");
-                p[0].WaitFor(Room + "Bottom/Word: \"hello bob\"");
+                // A room for three: the game does not start, so bob may leave it.
+                Client alice = session.NewClient("alice"), bob = session.NewClient("bob");
+                Join(bob, "bob", Create(alice, "alice", 3));
+                alice.Type("click " + Room + "Chat");
+                alice.WaitFor("ChatPanel/Quick/3");
+                alice.Type("click Launcher/UIRoot/ChatPanel/Quick/3");
+                bob.WaitFor(Room + "Left/Bubble: image Room_Bubble", Room + "Left/Word: \"你拿铁丝上网呢吧？网速这么慢！\"");
+                WaitLog(bob, "play 23");
+                alice.Type("click " + Room + "Chat", "type Launcher/UIRoot/ChatPanel/Input hello bob", "click Launcher/UIRoot/ChatPanel/Send");
+                bob.WaitFor(Room + "Left/Word: \"hello bob\"");
+                alice.WaitFor(Room + "Bottom/Word: \"hello bob\"");
+                // The log holds the typed message alone, with the sender's nick.
+                foreach (var c in new[] { alice, bob })
+                {
+                    c.Type("click " + Room + "Chat");
+                    c.WaitFor("ChatPanel/Log/Text: \"alice 说: hello bob\\n\"");
+                }
+                bob.Type("click Launcher/UIRoot/ChatPanel/Close", "click " + Room + "Exit");
+                bob.WaitFor(Box + "Message: \"是否确定退出房间？\"");
+                bob.Type("click " + Box + "Right/Enter");
+                bob.WaitGone("MainPanel/CreateRoom", Room);
+                Create(bob, null, 2);
+                bob.Type("click " + Room + "Chat");
+                bob.WaitGone("ChatPanel/Quick/3", "ChatPanel/Log/Text");
             }
         }
 

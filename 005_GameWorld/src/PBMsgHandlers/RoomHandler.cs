@@ -33,12 +33,13 @@ namespace GameWorld.PBMsgHandlers
 		}
 
 		/// <summary>
-		/// Chat goes straight to the room panel under the "chat" command; the rest go to the game
-		/// instance.
+		/// Chat goes to the room panel under the "chat" command and to the chat panel's log; the rest
+		/// go to the game instance.
 		/// </summary>
 		static void OnChatContentMessage(INetLinker linker, ChatContentMessage message)
 		{
             UIManager.Command("RoomPanel", UIRequestGroup.Unique, "chat", message);
+            UIManager.Refresh("ChatPanel", message);
         }
 		
 		static void OnEndGameMessage(INetLinker linker, EndGameMessage meesage)
