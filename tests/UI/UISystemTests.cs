@@ -109,7 +109,7 @@ namespace Tests.UI
         }
 
         [Fact]
-        public void RefreshQueuedAfterShowHandsItsDataToTheShow()
+        public void RefreshQueuedAfterShowHandsItsDataToTheShowAndLaterRefreshesEachRun()
         {
             UIManager.Show("PanelA", null, null);
             UIManager.Refresh("PanelA", "r", 3);
@@ -118,8 +118,9 @@ namespace Tests.UI
 
             log.Clear();
             UIManager.Refresh("PanelA", "s");
+            UIManager.Refresh("PanelA", "t");
             PlayerLoop.Frame();
-            Assert.Equal(new[] { "OnRefreshing s/s on" }, log);
+            Assert.Equal(new[] { "OnRefreshing s/s on", "OnRefreshing t/t on" }, log);
         }
 
         [Fact]

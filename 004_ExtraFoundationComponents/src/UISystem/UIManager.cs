@@ -10,7 +10,7 @@ namespace UISystem
     /// Lives on UIRoot. A panel is the child of UIRoot named after it: one the scene put there, or
     /// else the view "panel dir + name" loaded through AssetManager and placed there, hidden.
     /// Requests queue in order and run at the manager's next Update; while queued, a Refresh merges
-    /// into the panel's latest Show or Refresh and a command into one of its group.
+    /// into the panel's latest Show when it has no data, and a command into one of its group.
     /// </summary>
     public class UIManager : SingletonComponent<UIManager>
     {
@@ -132,10 +132,10 @@ namespace UISystem
             List<UIRequest> queue = manager.requests;
             if (request.kind == UIRequest.Kind.Refresh)
             {
-                // Only when the panel's latest queued request is a Show or Refresh: Show then
-                // Refresh reaches OnRefreshing once, with the Refresh's data.
+                // Only when the panel's latest queued request is a Show without data: Show then
+                // Refresh reaches OnRefreshing once, with the Refresh's data. Refreshes each run.
                 int last = queue.FindLastIndex(r => r.panelName == request.panelName);
-                if (last >= 0 && (queue[last].kind == UIRequest.Kind.Show || queue[last].kind == UIRequest.Kind.Refresh))
+                if (last >= 0 && queue[last].kind == UIRequest.Kind.Show && (queue[last].datas == null || queue[last].datas.Length == 0))
                 {
                     queue[last].datas = request.datas;
                     return;
