@@ -65,6 +65,8 @@ namespace CoreFoundation
             else
             {
                 node.fileList.AddRange(cacheFileList);
+                for (int i = 0; i < cacheFileList.Count && parent != null; i++)
+                    parent.TakeFile(cacheFileList[i], true);
             }
             return node;
         }
@@ -77,8 +79,8 @@ namespace CoreFoundation
             if (string.IsNullOrEmpty(name))
                 return null;
 
-            // Prefix test on plain strings: "a/bc" counts as inside "a/b".
-            if (!StringHelper.IStartsWith(name, this.name))
+            // Prefix test up to a folder boundary: "a/bc" is not inside "a/b".
+            if (!StringHelper.IStartsWith(IOHelper.AdjustPath(name) + "/", IOHelper.AdjustPath(this.name).TrimEnd('/') + "/"))
                 return null;
 
             DirectoryNode node = null;
@@ -90,6 +92,10 @@ namespace CoreFoundation
             }
 
             node = MakeNode(this.tree, this, name, cacheFileList);
+            // Children lying inside the new folder move under it; backwards because node.Add takes
+            // them off this list.
+            for (int i = children.Count - 1; i >= 0; i--)
+                node.Add(children[i]);
             this.children.Add(node);
 
             return node;
@@ -104,7 +110,7 @@ namespace CoreFoundation
             if (node == this)
                 return null;
 
-            if (!StringHelper.IStartsWith(node.name, this.name))
+            if (!StringHelper.IStartsWith(IOHelper.AdjustPath(node.name) + "/", IOHelper.AdjustPath(this.name).TrimEnd('/') + "/"))
                 return null;
 
             DirectoryNode _node = null;
@@ -181,12 +187,25 @@ namespace CoreFoundation
 
         /// <summary>
         /// Detaches this node: its files and children go back to the parent, which raises added
-        /// events for the files.
+        /// events for the files. A root leaves the tree: its files are reported removed and its
+        /// children become roots.
         /// </summary>
         public void Break()
         {
             if (parent == null)
+            {
+                if (!tree.children.Remove(this))
+                    return;
+                for (int i = 0; i < fileList.Count; i++)
+                    TouchFileRemoved(fileList[i]);
+                for (int i = 0; i < children.Count; i++)
+                {
+                    children[i].parent = null;
+                    tree.children.Add(children[i]);
+                }
+                children.Clear();
                 return;
+            }
 
             for (int i = 0; i < fileList.Count; i++)
             {

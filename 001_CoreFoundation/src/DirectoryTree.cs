@@ -13,7 +13,7 @@ namespace CoreFoundation
         public event System.Action<DirectoryNode, string> FileAdded;
         public event System.Action<DirectoryNode, string> FileRemoved;
 
-        private List<DirectoryNode> children = new List<DirectoryNode>();
+        internal List<DirectoryNode> children = new List<DirectoryNode>();
 
         public DirectoryNode Add(string name)
         {
@@ -66,7 +66,7 @@ namespace CoreFoundation
 
                 if (StringHelper.IEquals(child.Name, name))
                 {
-                    children.RemoveAt(i);
+                    child.Break();
                     return true;
                 }
 

@@ -23,10 +23,35 @@ namespace Tests.Core
         public void OnMaped(UFullDataSet fullDataSet) { Received = fullDataSet; }
     }
 
-    public class Sample
+    public class HiddenBase
+    {
+        private int hidden;
+        public int Hidden { get => hidden; set => hidden = value; }
+    }
+
+    public class Sample : HiddenBase
     {
         public int kept;
         [NonSerialized] public int skipped;
+    }
+
+    public class Placed
+    {
+        public Vector3 position;
+        public Vector3[] points = new Vector3[1];
+        public List<Vector3> path = new List<Vector3> { Vector3.zero };
+    }
+
+    public enum MapSuit { Club, Heart }
+
+    public class MapTarget
+    {
+        public List<int> counts;
+        public List<string> names;
+        public Dictionary<string, int> scores;
+        public Dictionary<string, string> labels;
+        public MapSuit suit, other;
+        public int Total => 3;
     }
 
     public class SampleAsset : ScriptableObject { }
@@ -82,16 +107,52 @@ namespace Tests.Core
             var sample = (Sample)ReflectHelper.Create(ReflectHelper.GetType("Tests.Core.Sample"));
             sample.kept = 4;
             sample.skipped = 5;
+            sample.Hidden = 6;
             var clone = (Sample)ReflectHelper.Clone(sample);
             Assert.NotSame(sample, clone);
             Assert.Equal(4, clone.kept);
             Assert.Equal(0, clone.skipped);
+            Assert.Equal(6, clone.Hidden);
 
             var go = new GameObject("Original");
             go.AddComponent<Marker>().value = 2;
             var goClone = (GameObject)ReflectHelper.Clone(go);
             Assert.NotSame(go, goClone);
             Assert.Equal(2, goClone.GetComponent<Marker>().value);
+        }
+
+        [Fact]
+        public void ReflectHelperSetsValuesThroughStructsOnThePath()
+        {
+            var placed = new Placed();
+            Assert.True(ReflectHelper.SetValueByPath(placed, "position.x", 5f));
+            Assert.True(ReflectHelper.SetValueByPath(placed, "points.Array.data[0].y", 6f));
+            Assert.True(ReflectHelper.SetValueByPath(placed, "path.Array.data[0].z", 7f));
+            Assert.Equal(new Vector3(5, 0, 0), placed.position);
+            Assert.Equal(6f, placed.points[0].y);
+            Assert.Equal(7f, placed.path[0].z);
+        }
+
+        [Fact]
+        public void ReflectHelperFillsListsDictionariesAndEnumsFromAMap()
+        {
+            var target = new MapTarget();
+            Assert.True(ReflectHelper.CreateByMap(target, new Dictionary<string, object>
+            {
+                ["Total"] = 5,
+                ["counts"] = new Dictionary<string, object> { ["0"] = 4, ["1"] = 7 },
+                ["names"] = new Dictionary<string, object> { ["0"] = "ace" },
+                ["scores"] = new Dictionary<string, object> { ["ace"] = 14 },
+                ["labels"] = new Dictionary<string, object> { ["ace"] = "A" },
+                ["suit"] = 1,
+                ["other"] = "Heart",
+            }));
+            Assert.Equal(new[] { 4, 7 }, target.counts);
+            Assert.Equal(new[] { "ace" }, target.names);
+            Assert.Equal(14, target.scores["ace"]);
+            Assert.Equal("A", target.labels["ace"]);
+            Assert.Equal(MapSuit.Heart, target.suit);
+            Assert.Equal(MapSuit.Heart, target.other);
         }
 
         [Fact]
@@ -116,6 +177,35 @@ namespace Tests.Core
             Assert.True(tree.Remove(b));
             Assert.Equal(2, rootNode.FileList.Count);
             Assert.False(tree.Remove(b));
+            Directory.Delete(a, true);
+        }
+
+        [Fact]
+        public void DirectoryTreeNestsAddedFoldersOnceAndKeepsThemWhenTheirRootGoes()
+        {
+            string a = Path.Combine(Path.GetTempPath(), "core-tree-" + Guid.NewGuid().ToString("N")), b = Path.Combine(a, "b"), c = Path.Combine(b, "c"), d = Path.Combine(a, "d");
+            Directory.CreateDirectory(c);
+            Directory.CreateDirectory(d);
+            string top = Path.Combine(a, "1.txt"), middle = Path.Combine(b, "2.txt"), deep = Path.Combine(c, "3.txt"), cached = Path.Combine(d, "4.txt");
+            foreach (var file in new[] { top, middle, deep, cached })
+                File.WriteAllText(file, "");
+            var tree = new DirectoryTree();
+            var removed = new List<string>();
+            tree.FileRemoved += (node, file) => removed.Add(file);
+
+            var rootNode = tree.Add(a);
+            tree.Add(d, new List<string> { cached });
+            var deepNode = tree.Add(c);
+            var middleNode = tree.Add(b);
+            Assert.Equal(new[] { top }, rootNode.FileList);
+            Assert.Equal(new[] { middle }, middleNode.FileList);
+            Assert.Equal(new[] { deep }, deepNode.FileList);
+
+            removed.Clear();
+            Assert.True(tree.Remove(a));
+            Assert.True(tree.Remove(b));
+            Assert.Equal(new[] { top, middle }, removed);
+            Assert.True(tree.Remove(c));
             Directory.Delete(a, true);
         }
 

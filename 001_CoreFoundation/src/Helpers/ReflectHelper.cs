@@ -399,8 +399,8 @@ namespace CoreFoundation.Helpers {
 
         /// <summary>
         /// Writes value at the end of the path, returning true only when a write happened.
-        /// Intermediate values are read through GetValue. If an intermediate is a boxed struct, the
-        /// write lands on that copy and the original object keeps its old value.
+        /// Intermediate values are read through GetValue. An intermediate struct is read as a boxed
+        /// copy, so the copy is written and then stored back where it was read.
         /// </summary>
         public static bool SetValueByPath(object obj, string path, object value) {
             var curObj = obj;
@@ -423,6 +423,11 @@ namespace CoreFoundation.Helpers {
                         var curList = curObj as IList;
                         if (!string.IsNullOrEmpty(path)) {
                             curObj = curList[index];
+                            if (curObj is ValueType) {
+                                var done = SetValueByPath(curObj, path, value);
+                                curList[index] = curObj;
+                                return done;
+                            }
                         }
                         else {
                             // Only overwrites existing slots and never grows the list: with Count
@@ -440,6 +445,11 @@ namespace CoreFoundation.Helpers {
                         var curArray = curObj as Array;
                         if (!string.IsNullOrEmpty(path)) {
                             curObj = curArray.GetValue(index);
+                            if (curObj is ValueType) {
+                                var done = SetValueByPath(curObj, path, value);
+                                curArray.SetValue(curObj, index);
+                                return done;
+                            }
                         }
                         else {
                             if (curArray.Length > index) {
@@ -484,7 +494,13 @@ namespace CoreFoundation.Helpers {
                 }
 
                 if (!string.IsNullOrEmpty(path)) {
-                    curObj = curFieldInfo.GetValue(curObj);
+                    var fieldObj = curFieldInfo.GetValue(curObj);
+                    if (fieldObj is ValueType) {
+                        var done = SetValueByPath(fieldObj, path, value);
+                        curFieldInfo.SetValue(curObj, fieldObj);
+                        return done;
+                    }
+                    curObj = fieldObj;
                 }
                 else {
                     curFieldInfo.SetValue(curObj, value);
@@ -568,9 +584,9 @@ namespace CoreFoundation.Helpers {
         }
 
         /// <summary>
-        /// Shallow copy: referenced objects are shared, not duplicated. GetFields without
-        /// DeclaredOnly still omits private fields declared in base types, so those stay at their
-        /// constructor values. Fields marked NonSerialized are skipped.
+        /// Shallow copy: referenced objects are shared, not duplicated. Base types are walked
+        /// because GetFields omits private fields declared in them. Fields marked NonSerialized
+        /// are skipped.
         /// </summary>
         public static object Clone(object src) {
             if (src == null) {
@@ -596,9 +612,12 @@ namespace CoreFoundation.Helpers {
                 return null;
             }
 
-            var fields = type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            var fields = new List<FieldInfo>();
+            for (var curType = type; curType != null; curType = curType.BaseType) {
+                fields.AddRange(curType.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance));
+            }
 
-            for (int i = 0; i < fields.Length; i++) {
+            for (int i = 0; i < fields.Count; i++) {
                 var field = fields[i];
                 if (field.IsNotSerialized) {
                     continue;
@@ -732,7 +751,7 @@ namespace CoreFoundation.Helpers {
 
                     fieldInfo.SetValue(obj, memberValue);
                 }
-                else if (properies.TryGetValue(etor.Current.Key, out properyInfo)) {
+                else if (properies.TryGetValue(etor.Current.Key, out properyInfo) && properyInfo.CanWrite) {
                     var memberValue = GetMemberValue(properyInfo.PropertyType, etor.Current.Value);
 
                     properyInfo.SetValue(obj, memberValue, null);
@@ -744,7 +763,8 @@ namespace CoreFoundation.Helpers {
 
         /// <summary>
         /// Converts raw map data to memberType. Structs and plain classes recurse into nested maps.
-        /// Other value types go through Convert.ChangeType. Strings are passed through unchanged.
+        /// Enums take a name or a number; other value types go through Convert.ChangeType. Strings
+        /// are passed through unchanged; list elements and dictionary values convert the same way.
         /// </summary>
         static object GetMemberValue(Type memeberType, object memberData) {
             object memberValue = memberData;
@@ -756,6 +776,9 @@ namespace CoreFoundation.Helpers {
                 // that is returned.
                 CreateByMapImpl(size, memberData);
                 memberValue = size;
+            }
+            else if (memeberType.IsEnum) {
+                memberValue = memberData is string ? Enum.Parse(memeberType, (string)memberData) : Enum.ToObject(memeberType, Convert.ChangeType(memberData, Enum.GetUnderlyingType(memeberType)));
             }
             else if (memeberType.IsValueType) {
                 // Convert.ChangeType throws on unconvertible data and does not convert strings to
@@ -774,10 +797,7 @@ namespace CoreFoundation.Helpers {
                             Debug.LogException(new Exception($"Failed to fill List, because the data can not find the {i.ToString()} index"));
                         }
                         else {
-                            var listObj = Create(memeberType.GetGenericArguments()[0]);
-                            // Each element is filled as a nested map, so lists of primitives or
-                            // strings get no values from the data.
-                            CreateByMapImpl(listObj, memberMapObj);
+                            var listObj = GetMemberValue(memeberType.GetGenericArguments()[0], memberMapObj);
                             list.Add(listObj);
                         }
                     }
@@ -802,8 +822,7 @@ namespace CoreFoundation.Helpers {
                     var etor = dataMap.GetEnumerator();
                     while (etor.MoveNext()) {
                         var keyTypeObj = Convert.ChangeType(etor.Current.Key, keyType);
-                        var valueTypeObj = Create(valueType);
-                        CreateByMapImpl(valueTypeObj, etor.Current.Value);
+                        var valueTypeObj = GetMemberValue(valueType, etor.Current.Value);
 
                         dictionary.Add(keyTypeObj, valueTypeObj);
                     }
