@@ -169,6 +169,7 @@ namespace CoreFoundation
             if (!spawnerMap.ContainsKey(id))
             {
                 Debug.LogError("Internal Error: the asset can not found in spawner map.");
+                AssetManager.Unload(name);
                 return;
             }
 

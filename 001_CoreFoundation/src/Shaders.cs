@@ -22,7 +22,7 @@ namespace CoreFoundation
             shader = Shader.Find(name);
             if (shader != null)
             {
-                shaderMap.Add(shader.name, shader);
+                shaderMap[shader.name] = shader;
             }
 
             return shader;

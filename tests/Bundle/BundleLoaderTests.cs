@@ -212,6 +212,25 @@ namespace Tests.Bundle
             Assert.Empty(CoreEngine.Errors);
         }
 
+        [Fact]
+        public void SharedDependencyStaysUntilItsLastParentIsUnloaded()
+        {
+            Write(Builtin, "1.0.0", new string[0], new string[0], Ui, Common, Ui with { Name = "cup", Asset = "Views/Cup.json" });
+            Start();
+
+            Assert.Equal("Lid", Hold("Views/Box"));
+            Release();
+            Assert.Equal("Lid", Hold("Views/Cup"));
+
+            // ui goes; common stays for cup.
+            Refresh();
+            Assert.Equal(2, LoadedBundles);
+            Release();
+            Refresh();
+            Assert.Equal(0, LoadedBundles);
+            Assert.Empty(CoreEngine.Errors);
+        }
+
         [Theory]
         [InlineData("Default", false, false, false, null)]
         [InlineData("FromCache", false, false, false, null)]
@@ -221,6 +240,7 @@ namespace Tests.Bundle
         [InlineData("FromFile", false, true, false, "Failed to load asset file")]
         [InlineData("FromFile", false, false, true, null)]
         [InlineData("FromMemory", false, false, true, null)]
+        [InlineData("FromMemory", true, false, true, null)]
         [InlineData("Default", false, false, true, "does not support synchronous loading")]
         public void EachLoadMethodLoadsTheBundle(string method, bool xor, bool badCrc, bool sync, string error)
         {

@@ -69,6 +69,50 @@ namespace Tests.Core
                 e => Assert.Contains("Load asset failed: Views/Gone", e));
         }
 
+        // A cached object destroyed before the next frame prunes it is loaded again.
+        [Fact]
+        public void LoadAfterTheCachedObjectWasDestroyedLoadsItAgain()
+        {
+            CoreEngine.Start();
+            Object.DestroyImmediate(AssetManager.Load("Views/Box"));
+            Assert.Equal("Box", AssetManager.Load("Views/Box").name);
+
+            Object.DestroyImmediate(Shaders.Find("Tests/Plain"));
+            Assert.Equal("Tests/Plain", Shaders.Find("Tests/Plain").name);
+        }
+
+        [Fact]
+        public void AsyncLoadOfAnAssetMissingFromResourcesTriesTheExtendLoader()
+        {
+            CoreEngine.Start();
+            var hello = AssetManager.Load("Texts/Hello", typeof(TextAsset));
+            AssetDefaultLoader.ExtendLoader = (name, type) => name == "Extra/Hello" ? hello : null;
+            try
+            {
+                var handle = AssetManager.LoadAsync("Extra/Hello");
+                CoreEngine.RunUntil(() => handle.IsCompleted);
+                Assert.Same(hello, handle.Asset);
+                Assert.Empty(CoreEngine.Errors);
+            }
+            finally
+            {
+                AssetDefaultLoader.ExtendLoader = null;
+            }
+        }
+
+        // Every loading slot is taken, so the last load waits in the queue when it is unloaded.
+        [Fact]
+        public void UnloadOfAQueuedLoadEndsItsHandle()
+        {
+            CoreEngine.Start();
+            for (int i = 0; i < AssetManager.LoadConcurrency; i++)
+                AssetManager.LoadAsync("Views/Gone" + i);
+            var queued = AssetManager.LoadAsync("Views/Box");
+            Assert.True(AssetManager.Unload("Views/Box"));
+            CoreEngine.RunUntil(() => queued.IsCompleted);
+            Assert.Null(queued.Asset);
+        }
+
         [Fact]
         public void AssetBatcherLoadsEachRequestOnceAndCompletesTheBatch()
         {
@@ -83,6 +127,25 @@ namespace Tests.Core
             Assert.Equal("Box", box.Asset.name);
             Assert.Equal("hello", ((TextAsset)text.Asset).text);
             Assert.True(batcher.IsCompleted);
+        }
+
+        // One slot: the box is loading and the text queued when both are cancelled.
+        [Fact]
+        public void CancelledBatchRequestsEndAndTheAssetStaysLoadable()
+        {
+            CoreEngine.Start();
+            var batcher = new AssetBatcher(1);
+            var box = batcher.Request("Views/Box");
+            var text = batcher.Request<TextAsset>("Texts/Hello");
+            batcher.Begin();
+            Assert.True(batcher.Cancel("Views/Box"));
+            Assert.True(batcher.Cancel("Texts/Hello"));
+            CoreEngine.RunUntil(() => box.IsCompleted && text.IsCompleted);
+
+            var again = AssetManager.LoadAsync("Views/Box");
+            CoreEngine.RunUntil(() => again.IsCompleted);
+            Assert.Equal("Box", again.Asset.name);
+            Assert.Empty(CoreEngine.Errors);
         }
 
         // Builds: the template clone and 2 items, then per mode: -2 recycles round-robin, -1 doubles, 3 adds 3.

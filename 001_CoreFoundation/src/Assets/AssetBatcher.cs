@@ -34,7 +34,7 @@ namespace CoreFoundation.Assets {
             }
 
             public override bool IsCompleted {
-                get { return proxy == null ? false : proxy.IsCompleted; }
+                get { return proxy == null ? base.IsCompleted : proxy.IsCompleted; }
             }
 
             public AssetProxyHandle(string name)
@@ -54,6 +54,12 @@ namespace CoreFoundation.Assets {
                 Depend(proxy);
                 proxy.Listen(this);
                 this.proxy = proxy;
+            }
+
+            public override void Interrupt(bool fireCompletion) {
+                // The real handle is the loader's own and may be shared, so it is left to finish.
+                Undepend(proxy);
+                base.Interrupt(fireCompletion);
             }
         }
 
@@ -205,7 +211,7 @@ namespace CoreFoundation.Assets {
             // Each asset has weight 1/totalCount. For example, with 4 total, 1 finished and 3
             // pending at progress 0.5, 0, 0, the result is 0.25 + 0.125 = 0.375.
             float progress = totalCount - handleMap.Count;
-            float part = 1f / totalCount;
+            float part = totalCount == 0 ? 0f : 1f / totalCount;
             progress *= part;
             foreach (var handle in handleMap.Values) {
                 progress += handle.Progress * part;
@@ -214,7 +220,7 @@ namespace CoreFoundation.Assets {
         }
 
         /// <summary>
-        /// Interrupts only loads already in flight. Queued entries stay in standbyList.
+        /// Interrupts only the placeholders of loads already in flight. Queued entries stay in standbyList.
         /// </summary>
         void OnInterrupted(bool fireCompletion) {
             var removeList = new List<int>();

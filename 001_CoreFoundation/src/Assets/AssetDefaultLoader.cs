@@ -96,6 +96,10 @@ namespace CoreFoundation.Assets
                 yield return request;
 
                 asset = request.asset;
+                if (asset == null && ExtendLoader != null)
+                {
+                    asset = ExtendLoader(context.Name, type);
+                }
             }
 
             if (asset == null)

@@ -121,7 +121,7 @@ namespace CoreFoundation.Assets
             assetObj = LoadImpl(name, type);
             if (assetObj != null)
             {
-                assetMap.Add(id, new WeakReference(assetObj));
+                assetMap[id] = new WeakReference(assetObj);
             }
             return assetObj;
         }
@@ -178,6 +178,7 @@ namespace CoreFoundation.Assets
 
             if (standbyList.Remove(id))
             {
+                handleMap[id].Interrupt(false);
                 handleMap.Remove(id);
             }
             else if (loadingList.Remove(id))

@@ -85,9 +85,7 @@ namespace CoreFoundation.Assets.Bundle
             string sceneName = IOHelper.GetFileNameWithoutExt(name);
             SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
 
-            // The scene is looked up by the full path passed in, while it was loaded by its bare
-            // file name.
-            var scene = SceneManager.GetSceneByPath(name);
+            var scene = SceneManager.GetSceneByName(sceneName);
             return scene.IsValid();
         }
 
@@ -147,9 +145,7 @@ namespace CoreFoundation.Assets.Bundle
             }
             else if(bundleInfo.Processor != null)
             {
-                // The processor receives the requested name here, while the async path passes the
-                // full asset path.
-                asset = bundleInfo.Processor.ProcessAsset(name, asset);
+                asset = bundleInfo.Processor.ProcessAsset(assetPath, asset);
             }
 
             bundle.EndLoad();
@@ -770,6 +766,9 @@ namespace CoreFoundation.Assets.Bundle
                     return null;
                 }
 
+                if(bundleInfo.Encryptor != null)
+                    bytes = bundleInfo.Encryptor.Decrypt(bytes);
+
                 var assetBundle = AssetBundle.LoadFromMemory(bytes, bundleInfo.CRC);
 
                 if(assetBundle != null)
@@ -1059,9 +1058,8 @@ namespace CoreFoundation.Assets.Bundle
             void OnParentDestroy(BundleProxy parent)
             {
                 parentList.Remove(parent);
-                // A child is destroyed when it loses a parent and is not alive, even if other
-                // parents remain.
-                if(!IsAlive)
+                // A child is destroyed when it loses its last parent and is not alive.
+                if(!HasParent && !IsAlive)
                     DestroyImpl();
             }
         }
