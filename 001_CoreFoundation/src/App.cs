@@ -105,6 +105,7 @@ namespace CoreFoundation
             Managers.SceneManager.Shutdown();
 
             // finalize
+            isInitialized = false;
             App.Preparing = null;
             App.Initializing = null;
             App.Initialized = null;

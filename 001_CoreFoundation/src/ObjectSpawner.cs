@@ -38,8 +38,7 @@ namespace CoreFoundation
             {
                 used = false;
                 itemObject = item;
-                Type objType = itemObject.GetType();
-                if (ReflectHelper.IsAssignableTo(objType, PoolObjectType))
+                if (itemObject != null && ReflectHelper.IsAssignableTo(itemObject.GetType(), PoolObjectType))
                 {
                     poolObject = itemObject as IPoolObject;
                 }
@@ -311,9 +310,11 @@ namespace CoreFoundation
             // originCount is the step used by dynamic growth (mode 0), so a pool built with 5
             // grows 5, 10, 15.
             originCount = count;
-            // A new list replaces any earlier pool without destroying its items; ResidueCount is
-            // not reset, so calling Build twice leaves the idle count too high.
+            // A new list replaces any earlier pool without destroying its items; the idle count and
+            // the circular index start again with it.
             itemPool = new List<PoolItem>(originCount);
+            ResidueCount = 0;
+            stopIndex = 0;
             Rebuild(count);
 
             return true;
@@ -363,6 +364,8 @@ namespace CoreFoundation
             Template = template;
             originCount = array.Length;
             itemPool = new List<PoolItem>(originCount);
+            ResidueCount = 0;
+            stopIndex = 0;
             for (int i = 0; i < array.Length; i++)
             {
                 // Items given by the caller are added as idle even if they are in use elsewhere.
@@ -430,6 +433,8 @@ namespace CoreFoundation
             Template = template;
             originCount = collection.Count;
             itemPool = new List<PoolItem>(collection.Count);
+            ResidueCount = 0;
+            stopIndex = 0;
             for (int i = 0; i < collection.Count; i++)
             {
                 if (collection[i] == null) continue;
@@ -501,16 +506,14 @@ namespace CoreFoundation
                 while (!Recycle(itemPool[stopIndex].itemObject))
                 {
                     stopIndex++;
-                    // The wrap at Count - 1 means the last item is never chosen; with a single
-                    // item the loop stays at index 0.
-                    if (stopIndex >= itemPool.Count - 1)
+                    if (stopIndex >= itemPool.Count)
                     {
                         stopIndex = 0;
                     }
                 }
 
                 stopIndex++;
-                if (stopIndex >= itemPool.Count - 1)
+                if (stopIndex >= itemPool.Count)
                 {
                     stopIndex = 0;
                 }

@@ -31,11 +31,12 @@ namespace CoreFoundation
         }
 
         /// <summary>
-        /// Any destroyed component clears Instance, even one that was not the current singleton.
+        /// Only the current singleton clears Instance when destroyed.
         /// </summary>
         protected virtual void OnDestroy()
         {
-            instance = default(T);
+            if (instance == this as T)
+                instance = default(T);
         }
     }
 }

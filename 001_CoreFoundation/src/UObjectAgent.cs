@@ -76,6 +76,7 @@ namespace CoreFoundation
 					finderName = string.Empty;
 				}
 				finderCache = value;
+				lastFinderName = finderName;
 			}
 		}
 
@@ -150,6 +151,7 @@ namespace CoreFoundation
 				// string.
 				finderName = finder.GetType().FullName;
 			}
+			lastFinderName = finderName;
 		}
 
 		/// <summary>
@@ -184,8 +186,6 @@ namespace CoreFoundation
 			// mismatch discards the cached instance.
 			if (finderCache != null && Application.isEditor)
             {
-				// A finder set through the property or constructor never records lastFinderName,
-				// so in the editor it is discarded on the first read and rebuilt from the name.
 				if (lastFinderName != finderName)
 				{
 					finderCache = null;

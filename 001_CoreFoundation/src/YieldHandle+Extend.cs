@@ -166,13 +166,13 @@ namespace CoreFoundation
             // The previous step's share is added as finished, whether or not that handle is done.
             // Example: steps of 0.4 then 0.8 give the second step 0.6, and then a third is
             // refused.
-            progress += this.length;
-            if (progress >= 1f)
+            if (progress + this.length >= 1f)
             {
                 Debug.LogWarning("Progress is out of range.");
                 return;
             }
 
+            progress += this.length;
             this.handle = handle;
             this.length = Mathf.Min(1f - progress, length);
         }

@@ -135,7 +135,8 @@ namespace UnityEngine
 	}
 
 	public class Material : Object { }
-	public class MeshRenderer : Component { }
+	public class Renderer : Component { }
+	public class MeshRenderer : Renderer { }
 	public class MeshFilter : Component { }
 	public class Rigidbody : Component { }
 	public class Animator : Behaviour { }

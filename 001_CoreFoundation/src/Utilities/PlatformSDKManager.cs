@@ -179,6 +179,7 @@ namespace CoreFoundation.Utilities {
             List<PlatformSDKCommandCallback> callbackTempList = null;
             tempCallbackDict.TryGetValue(name, out callbackTempList);
             if (callbackTempList != null) {
+                tempCallbackDict.Remove(name);
                 for (int i = 0; i < callbackTempList.Count; ++i) {
                     callbackTempList[i](name, argContents);
                 }

@@ -33,7 +33,7 @@ namespace CoreFoundation.Utilities {
         };
 
         static readonly Type[] defaultExcludeComponentTypes = new Type[] {
-            typeof(Camera), typeof(Animator), typeof(Animation), typeof(MeshFilter), typeof(MeshRenderer), typeof(Material), typeof(Rigidbody)
+            typeof(Camera), typeof(Animator), typeof(Animation), typeof(MeshFilter), typeof(Renderer), typeof(Material), typeof(Rigidbody)
         };
 
         List<Record> recordList = new List<Record>();
