@@ -218,8 +218,7 @@ namespace CoreFoundation
 				if (entryClassType == null)
 				{
 					Debug.LogErrorFormat("Entry class is not exist: {0}", entryClass);
-					// Yielding Failed does not stop this coroutine; execution continues to the
-					// next lines.
+					// App.StartCoroutine's wrapper ends this coroutine at the Failed it yields.
 					yield return CoroutineState.Failed;
 				}
 

@@ -28,8 +28,8 @@ namespace CoreFoundation.Utilities {
         public static IEnumerator Initialize(IPlatformSDKAdapter adapter) {
             if (adapter == null) {
                 Debug.LogError("The platform sdk adapter is null.");
-                // The coroutine keeps running after this yield, so adapter.Initialize below is
-                // still reached with a null adapter.
+                // Started through App.StartCoroutine, whose wrapper ends the coroutine at this
+                // yield, so adapter.Initialize below is not reached.
                 yield return CoroutineState.Failed;
             }
 
