@@ -132,5 +132,15 @@ namespace Tests.Common
             set.Take(new byte[] { CardHelper.BlackJoker });
             Assert.Equal(0, set.JokerCount);
         }
+
+        [Fact]
+        public void Jokers_fill_one_short_suit_or_rank_by_what_it_lacks()
+        {
+            var set = new CardSet();
+            set.Bring(H("02 05 09 12 15 1a 1b 25 40 80"));
+            // Both jokers go to the three of suit 0 (or the pair of 2s); none is left for suit 1 (or the 5s).
+            Assert.Equal(1, set.GetCountByColor(5));
+            Assert.Equal(1, set.GetCountByNumber(4));
+        }
     }
 }

@@ -104,6 +104,40 @@ namespace Tests.Net
             }
         }
 
+        class LeavingListener : INetListener
+        {
+            public NetServer Server;
+            public int Disconnects;
+            public void OnConnected(INetLinker linker) { }
+            public void OnDisconnected(INetLinker linker, NetDisconnectReason reason, NetBufferReader reader) { Disconnects++; Server.UnListen(this); }
+            public void OnMessage(INetLinker linker, NetBufferReader reader) { }
+            public void OnLogged(INetLinker linker, NetLogType type, string content) { }
+        }
+
+        [Fact]
+        public void Handlers_may_create_stop_and_unlisten_during_a_tick()
+        {
+            const string name = "NetTest.Nested";
+            int port = FreePort();
+            var listener = new LeavingListener();
+            try
+            {
+                listener.Server = NetManager.CreateServer(name);
+                listener.Server.Listen(listener);
+                Assert.True(listener.Server.Start(port));
+                var client = Connect(name, port);
+                client.Connected += linker => { NetManager.CreateClient(name + ".Later"); NetManager.StopClient(name); };
+                // The server drops the linker after its listeners ran.
+                Assert.True(TickUntil(() => listener.Disconnects == 1 && listener.Server.LinkerList.Count == 0));
+            }
+            finally
+            {
+                NetManager.StopClient(name + ".Later");
+                NetManager.StopClient(name);
+                NetManager.StopServer(name);
+            }
+        }
+
         [Theory]
         [InlineData(null, NetDisconnectReason.ConnectionFailed, "Failed to establish connection - no response from remote host")]
         [InlineData("NetTest.Other", NetDisconnectReason.ReceiveError, "Wrong application identifier!")]

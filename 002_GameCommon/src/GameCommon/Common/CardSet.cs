@@ -191,7 +191,7 @@ namespace GameCommon.Common
 				}
 				if (curCount >= count - joker)
 				{
-					joker--;
+					joker -= count - curCount;
 					result++;
 				}
 			}
@@ -214,7 +214,7 @@ namespace GameCommon.Common
 				}
 				if (curCount >= count - joker)
 				{
-					joker--;
+					joker -= count - curCount;
 					result++;
 				}
 			}

@@ -13,17 +13,26 @@ namespace GameCommon.Net
         private static Dictionary<string, NetServer> serverDict = new Dictionary<string, NetServer>();
 
         /// <summary>
-        /// Servers are drained before clients on every tick.
+        /// Servers are drained before clients on every tick. The names are copied first, so a
+        /// handler may create or stop one; one stopped earlier in the tick is skipped.
         /// </summary>
         public static void Tick()
         {
-            foreach (var kv in serverDict)
+            foreach (var name in new List<string>(serverDict.Keys))
             {
-                kv.Value.Tick();
+                NetServer server;
+                if (serverDict.TryGetValue(name, out server))
+                {
+                    server.Tick();
+                }
             }
-            foreach (var kv in clientDict)
+            foreach (var name in new List<string>(clientDict.Keys))
             {
-                kv.Value.Tick();
+                NetClient client;
+                if (clientDict.TryGetValue(name, out client))
+                {
+                    client.Tick();
+                }
             }
         }
 

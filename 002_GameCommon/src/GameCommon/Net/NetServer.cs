@@ -104,7 +104,7 @@ namespace GameCommon.Net
                     if(status == NetConnectionStatus.Connected)
                     {
                         Connected?.Invoke(linker);
-                        foreach(var listener in listenerList)
+                        foreach(var listener in listenerList.ToArray())
                         {
                             listener.OnConnected(linker);
                         }
@@ -126,7 +126,7 @@ namespace GameCommon.Net
                                 del.DynamicInvoke(linker, reasonV, reader);
                             }
                         }
-                        foreach (var listener in listenerList)
+                        foreach (var listener in listenerList.ToArray())
                         {
                             writer.Reset();
                             writer.Put(reason);
@@ -151,7 +151,7 @@ namespace GameCommon.Net
                     {
                         reader.Reset(im.Data, im.PositionInBytes, im.LengthBytes);
                         Messaged?.Invoke(linker, reader);
-                        foreach (var listener in listenerList)
+                        foreach (var listener in listenerList.ToArray())
                         {
                             listener.OnMessage(linker, reader);
                         }
@@ -182,7 +182,7 @@ namespace GameCommon.Net
                     var linker = RefreshLinker(im);
                     string log = im.ReadString();
                     Logged?.Invoke(linker, NetLogType.Debug, log);
-                    foreach(var listener in listenerList)
+                    foreach(var listener in listenerList.ToArray())
                     {
                         listener.OnLogged(linker, NetLogType.Debug, log);
                     }
@@ -192,7 +192,7 @@ namespace GameCommon.Net
                     var linker = RefreshLinker(im);
                     string log = im.ReadString();
                     Logged?.Invoke(linker, NetLogType.Warning, log);
-                    foreach (var listener in listenerList)
+                    foreach (var listener in listenerList.ToArray())
                     {
                         listener.OnLogged(linker, NetLogType.Warning, log);
                     }
@@ -202,7 +202,7 @@ namespace GameCommon.Net
                     var linker = RefreshLinker(im);
                     string log = im.ReadString();
                     Logged?.Invoke(linker, NetLogType.Error, log);
-                    foreach (var listener in listenerList)
+                    foreach (var listener in listenerList.ToArray())
                     {
                         listener.OnLogged(linker, NetLogType.Error, log);
                     }
@@ -212,7 +212,7 @@ namespace GameCommon.Net
                     var linker = RefreshLinker(im);
                     string log = im.ReadString();
                     Logged?.Invoke(linker, NetLogType.Verbose, log);
-                    foreach (var listener in listenerList)
+                    foreach (var listener in listenerList.ToArray())
                     {
                         listener.OnLogged(linker, NetLogType.Verbose, log);
                     }
