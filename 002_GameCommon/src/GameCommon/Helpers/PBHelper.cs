@@ -167,7 +167,7 @@ namespace GameCommon.Helpers
             int len = reader.ReadInt();
             // Rejects a negative length or one that runs past the received bytes, so
             // CodedInputStream never reads outside the buffer.
-            if (len < 0 || len > reader.Buffer.Length - reader.Position)
+            if (len < 0 || len > reader.Length - reader.Position)
                 return false;
             var stream = new CodedInputStream(reader.Buffer, reader.Position, len);
             // Advances the reader past the payload before parsing, so the position is correct even

@@ -12,6 +12,7 @@ namespace GameCommon.Net
     {
         public byte[] Buffer => buffer;
         public int Position => position;
+        public int Length => length;
 
         private byte[] buffer = null;
         private int position = 0;

@@ -124,7 +124,7 @@ namespace GameCommon.Net
                     if (status == NetConnectionStatus.Connected)
                     {
                         Connected?.Invoke(linker);
-                        foreach (var listener in listenerList)
+                        foreach (var listener in listenerList.ToArray())
                         {
                             listener.OnConnected(linker);
                         }
@@ -151,7 +151,7 @@ namespace GameCommon.Net
                                 del.DynamicInvoke(linker, reasonV, reader);
                             }
                         }
-                        foreach (var listener in listenerList)
+                        foreach (var listener in listenerList.ToArray())
                         {
                             writer.Reset();
                             writer.Put(reason);
@@ -168,7 +168,7 @@ namespace GameCommon.Net
                     {
                         reader.Reset(im.Data, im.PositionInBytes, im.LengthBytes);
                         Messaged?.Invoke(linker, reader);
-                        foreach (var listener in listenerList)
+                        foreach (var listener in listenerList.ToArray())
                         {
                             listener.OnMessage(linker, reader);
                         }
@@ -201,7 +201,7 @@ namespace GameCommon.Net
                 {
                     string log = im.ReadString();
                     Logged?.Invoke(linker, NetLogType.Debug, log);
-                    foreach (var listener in listenerList)
+                    foreach (var listener in listenerList.ToArray())
                     {
                         listener.OnLogged(linker, NetLogType.Debug, log);
                     }
@@ -210,7 +210,7 @@ namespace GameCommon.Net
                 {
                     string log = im.ReadString();
                     Logged?.Invoke(linker, NetLogType.Warning, log);
-                    foreach (var listener in listenerList)
+                    foreach (var listener in listenerList.ToArray())
                     {
                         listener.OnLogged(linker, NetLogType.Warning, log);
                     }
@@ -219,7 +219,7 @@ namespace GameCommon.Net
                 {
                     string log = im.ReadString();
                     Logged?.Invoke(linker, NetLogType.Error, log);
-                    foreach (var listener in listenerList)
+                    foreach (var listener in listenerList.ToArray())
                     {
                         listener.OnLogged(linker, NetLogType.Error, log);
                     }
@@ -228,7 +228,7 @@ namespace GameCommon.Net
                 {
                     string log = im.ReadString();
                     Logged?.Invoke(linker, NetLogType.Verbose, log);
-                    foreach (var listener in listenerList)
+                    foreach (var listener in listenerList.ToArray())
                     {
                         listener.OnLogged(linker, NetLogType.Verbose, log);
                     }
