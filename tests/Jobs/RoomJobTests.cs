@@ -113,6 +113,7 @@ namespace Tests.Jobs
                 alice.WaitFor(Room + "Right/Name: \"bob\"");
                 alice.Type("click " + Room + "Right/Head");
                 alice.WaitFor(Room + "Popup/Name: \"bob\"", Room + "Popup/Id: \"100002\"", Room + "Popup/Ip: \"127.0.0.1\"");
+                alice.Type("click " + Room + "Popup/Close");
                 Assert.True(bob.Quit());
                 alice.WaitFor(Room + "Right/Offline: \"Offline\"");
                 bob = session.NewClient("bob");
@@ -125,6 +126,9 @@ namespace Tests.Jobs
                 bob.Type("click " + Box + "Right/Enter");
                 bob.WaitGone("MainPanel/CreateRoom", Room);
                 alice.WaitGone(Room + "Bottom/Name", "Right/Name: \"bob\"");
+                // The empty seat's head no longer opens the popup of the player who left.
+                alice.Type("click " + Room + "Right/Head");
+                alice.WaitGone(Room + "Right/Head", "Popup/Name");
                 // Sounds: the music stops in the room and plays again in the lobby.
                 WaitLog(bob, @"play Music[\s\S]*stop Music[\s\S]*play Music");
             }

@@ -417,7 +417,8 @@ namespace GameWorld.UI
             WWW www = new WWW(iconUrl);
             yield return www;
 
-            Texture2D texture = www.texture;
+            Texture2D texture = string.IsNullOrEmpty(www.error) ? www.texture : null;
+            www.Dispose();
             if (texture != null)
             {
                 playerInfoElement.HeadImage.texture = texture;

@@ -270,6 +270,7 @@ namespace GameWorld.UI
 			yield return 0;
 
 			byte[] bytes = texture.EncodeToPNG();
+			Destroy(texture);
 			File.WriteAllBytes(sspath, bytes);
 			Debug.Log("Screenshot saved: " + sspath);
 
@@ -375,7 +376,8 @@ namespace GameWorld.UI
 					{
 						Thread.Sleep(10);
 					}
-					texture = www.texture;
+					texture = string.IsNullOrEmpty(www.error) ? www.texture : null;
+					www.Dispose();
 				}
 				//填充数据
 				PlayerInfoElement element = GetRealSeat(localPlayerSeatId, info.SeatId);
@@ -427,7 +429,8 @@ namespace GameWorld.UI
 							{
 								Thread.Sleep(10);
 							}
-							texture = www.texture;
+							texture = string.IsNullOrEmpty(www.error) ? www.texture : null;
+							www.Dispose();
 						}
 						//填充数据
 						PlayerInfoElement element = GetRealSeat(localPlayerSeatId, info.SeatId);

@@ -19,20 +19,21 @@ namespace GameWorld.UI
         private Slider closeVolumeSlider;
 
         /// <summary>
-        /// Listeners are added on every refresh and never removed, so each refresh stacks another
-        /// copy of the handlers.
+        /// Listeners are replaced on every refresh, so each slider runs its handler once.
         /// </summary>
         protected override void OnRefreshing()
         {
             base.OnRefreshing();
 
             musicSlider.value = GameWorld.audioManager.MusicVolume;
+            musicSlider.onValueChanged.RemoveAllListeners();
             musicSlider?.onValueChanged.AddListener((value) =>
             {
                 GameWorld.audioManager.MusicVolume = value;
             });
 
             closeVolumeSlider.value = GameWorld.audioManager.OpenAudio;
+            closeVolumeSlider.onValueChanged.RemoveAllListeners();
             closeVolumeSlider?.onValueChanged.AddListener((value) =>
             {
                 // The close slider is treated as 0 for sound on and 1 for sound off.
@@ -63,6 +64,7 @@ namespace GameWorld.UI
                 audioSlider.value = 0;
                 audioSlider.interactable = false;
             }
+            audioSlider.onValueChanged.RemoveAllListeners();
             audioSlider.onValueChanged.AddListener((value) =>
             {
                 // While sound is off, changes to the audio slider, including the ones made by this

@@ -68,7 +68,10 @@ namespace GameWorld.UI.Elements
             }
 
             // The mask is optional in the prefab; without one, only the sprite changes.
-            horseMask?.gameObject.SetActive(needShowHorseMask);
+            if (horseMask != null)
+            {
+                horseMask.SetActive(needShowHorseMask);
+            }
 
             ShowElement();
         }

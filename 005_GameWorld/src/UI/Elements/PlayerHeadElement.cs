@@ -103,11 +103,12 @@ namespace GameWorld.UI.Elements
         }
 
         /// <summary>
-        /// Shows the seat with the default icon, a blank name and score 0; playerInfo is kept, so a
-        /// click still raises the handler.
+        /// Shows the seat with the default icon, a blank name and score 0; playerInfo is cleared, so a
+        /// click does nothing.
         /// </summary>
         public virtual void ShowEmpty()
         {
+            playerInfo = null;
             ChangeActive(headRoot, true);
             playerHead.texture = RoomPanel.DefaultIcon;
             playerName.text = string.Empty;
