@@ -72,6 +72,14 @@ namespace CoreFoundation
         }
 
         /// <summary>
+        /// Prefix test up to a folder boundary: "a/bc" is not inside "a/b".
+        /// </summary>
+        private bool Holds(string path)
+        {
+            return StringHelper.IStartsWith(IOHelper.AdjustPath(path) + "/", IOHelper.AdjustPath(this.name).TrimEnd('/') + "/");
+        }
+
+        /// <summary>
         /// Returns null when the path is not under this folder, so callers try the next sibling.
         /// </summary>
         public DirectoryNode Add(string name, List<string> cacheFileList)
@@ -79,8 +87,7 @@ namespace CoreFoundation
             if (string.IsNullOrEmpty(name))
                 return null;
 
-            // Prefix test up to a folder boundary: "a/bc" is not inside "a/b".
-            if (!StringHelper.IStartsWith(IOHelper.AdjustPath(name) + "/", IOHelper.AdjustPath(this.name).TrimEnd('/') + "/"))
+            if (!Holds(name))
                 return null;
 
             DirectoryNode node = null;
@@ -110,7 +117,7 @@ namespace CoreFoundation
             if (node == this)
                 return null;
 
-            if (!StringHelper.IStartsWith(IOHelper.AdjustPath(node.name) + "/", IOHelper.AdjustPath(this.name).TrimEnd('/') + "/"))
+            if (!Holds(node.name))
                 return null;
 
             DirectoryNode _node = null;
