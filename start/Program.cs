@@ -70,11 +70,11 @@ namespace Start
         {
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {
-                string path = Path.Combine(dir.FullName, "005_GameWorld", "Resources");
+                string path = Path.Combine(dir.FullName, "GameWorld", "Resources");
                 if (Directory.Exists(path))
                     return path;
             }
-            return Path.Combine(Directory.GetCurrentDirectory(), "005_GameWorld", "Resources");
+            return Path.Combine(Directory.GetCurrentDirectory(), "GameWorld", "Resources");
         }
     }
 }
