@@ -62,7 +62,7 @@ namespace GameWorld
         /// 有玩家离开房间
         /// </summary>
         /// <param name="response"></param>
-        public void OnLeaveRomm(LeaveRoomResponse response)
+        public void OnLeaveRoom(LeaveRoomResponse response)
         {
             UIManager.Command("RoomPanel", new UIRequestGroup(string.Format("LeaveRoom{0}", response.PlayerId)), "LeaveRoom", response);
         }

@@ -75,12 +75,12 @@ namespace GameWorld
         {
             if (netLinker != null && netLinker.IsValid)
             {
-                GameWorld.Instance.HideWaitting();
+                GameWorld.Instance.HideWaiting();
                 return true;
             }
 
             netLinker = null;
-            GameWorld.Instance.ShowWaitting();
+            GameWorld.Instance.ShowWaiting();
             Debug.LogFormat("RequestConnect:{0}: {1}", host, port);
 
             try
@@ -91,7 +91,7 @@ namespace GameWorld
             {
                 Debug.LogError(exception.ToString());
 
-                GameWorld.Instance.HideWaitting();
+                GameWorld.Instance.HideWaiting();
 
                 MessageBoxData messageBoxData = new MessageBoxData();
                 messageBoxData.message = "连接服务器失败，是否重新连接？";
@@ -147,7 +147,7 @@ namespace GameWorld
         /// <summary>
         /// 退出登陆
         /// </summary>
-        public void Requestlogout()
+        public void RequestLogout()
         {
             if (PBHelper.Send(netLinker, new LogoutRequest()))
             {

@@ -509,7 +509,7 @@ namespace GameWorld
         public void OnLeaveRoom(LeaveRoomResponse response)
         {
             AcquireMessage(LeaveRoomResponse.Descriptor);
-            gameRoom?.OnLeaveRomm(response);
+            gameRoom?.OnLeaveRoom(response);
         }
 
         /// <summary>
@@ -622,7 +622,7 @@ namespace GameWorld
         /// <summary>
         /// 显示等待
         /// </summary>
-        public void ShowWaitting()
+        public void ShowWaiting()
         {
             // 如果等待列表中已经有连接等待了，不再等待
             if(ContainWaiting(WaitingTimeoutID))
@@ -640,7 +640,7 @@ namespace GameWorld
         /// <summary>
         /// 隐藏等待
         /// </summary>
-        public void HideWaitting()
+        public void HideWaiting()
         {
             // The indicator is stopped only if a connection wait group was really removed and no
             // other group remains.
@@ -825,7 +825,7 @@ namespace GameWorld
                 };
                 // The wait group is cleared before other panels close, so the indicator does not
                 // stay on over the login screen.
-                HideWaitting();
+                HideWaiting();
                 // LoginPanel and MessageBoxPanel are kept so the dialog that led here can still
                 // close itself.
                 UIManager.ShutdownAll(excludePanels);

@@ -308,7 +308,7 @@ namespace GameWorld.UI
                 data.cancelHanel = (element, arg2) =>
                     {
                         element.HideMessage();
-                        GameServer.Instance.Requestlogout();
+                        GameServer.Instance.RequestLogout();
                     };
             }
             else
@@ -324,7 +324,7 @@ namespace GameWorld.UI
                 data.cancelHanel = (element, arg2) =>
                 {
                     element.HideMessage();
-                    GameServer.Instance.Requestlogout();
+                    GameServer.Instance.RequestLogout();
                 };
             }
             GameWorld.Instance.ShowMessage(data);
