@@ -26,7 +26,7 @@ namespace Tests.World
         {
             long mask = 3 | 1 << 4 | 2 << 8 | 2 << 12 | 5 << 16 | 7 << 20 | 9 << 24 | 1 << 28 | 1L << 34;
             var info = ClearingInfo.Form(mask, 3);
-            Assert.Equal(FullCardType.AllPair, info.fullTye);
+            Assert.Equal(FullCardType.AllPair, info.fullType);
             Assert.Equal((ComboCardType.Pair, 2), (info.headType, info.headWeight));
             Assert.Equal((ComboCardType.TwoPair, 5), (info.middleType, info.middleWeight));
             Assert.Equal((ComboCardType.Quads, 9), (info.footType, info.footWeight));

@@ -688,7 +688,7 @@ namespace GameWorld.UI
 			List<byte> cardList = CardHelper.ExtractCardList(data.Mask1, data.Mask2);
 			elem.ShowEqual(clrInfo.grandSlamDict, clrInfo.allGrandSlam);
 			EqualResultElement temp = elem.ResultElement;
-			if (clrInfo.fullTye == FullCardType.Unknown)
+			if (clrInfo.fullType == FullCardType.Unknown)
 			{
 				temp.ShowElement();
 				// The 13 extracted cards are split as head 0..2 (3 cards), middle 3..7 (5 cards)
@@ -710,7 +710,7 @@ namespace GameWorld.UI
 			}
 			else
 			{
-				temp.ShowSpecialElement(clrInfo.fullTye, cardList, elem.PlayerInfo.Male);
+				temp.ShowSpecialElement(clrInfo.fullType, cardList, elem.PlayerInfo.Male);
 				specialEqualList.Add(temp);
 			}
 		}

@@ -5,7 +5,7 @@ namespace GameWorld.Utilities
 {
     public struct ClearingInfo
     {
-        public FullCardType fullTye;
+        public FullCardType fullType;
 
         public ComboCardType headType;
         public int headWeight;
@@ -23,7 +23,7 @@ namespace GameWorld.Utilities
         {
             ClearingInfo ret = new ClearingInfo();
 
-            ret.fullTye = (FullCardType)(int)((mask >> 00) & 0xf);
+            ret.fullType = (FullCardType)(int)((mask >> 00) & 0xf);
 
             ret.headType = (ComboCardType)(int)((mask >> 04) & 0xf);
             ret.headWeight = (int)((mask >> 08) & 0xf);

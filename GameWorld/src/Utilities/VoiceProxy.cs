@@ -11,7 +11,7 @@ namespace GameWorld.Utilities
         public static Action<string, string, string, string> MsgCompleteCallback { get; set; }
         public static Action<int, string> AudioIMInfoCallback { get; set; }
 
-        public static string ULR = null;
+        public static string URL = null;
         private const char separator = (char)127;
         private static readonly string filePath = string.Empty;
 
@@ -178,7 +178,7 @@ namespace GameWorld.Utilities
             int end = 0;
             string length = GetSplit(msg, 0, ref end);
             string url = msg.Substring(end + 1);
-            ULR = url;
+            URL = url;
             Debug.LogError(length + "OnRecordCompleteMessage  :" + url + "curRecordcustom :" + curRecordcustom);
             if (curRecordcustom != null && url != null && SpeechDiscernByUrl(url))
             {
