@@ -42,9 +42,9 @@ namespace GameWorld.PBMsgHandlers
             UIManager.Refresh("ChatPanel", message);
         }
 		
-		static void OnEndGameMessage(INetLinker linker, EndGameMessage meesage)
+		static void OnEndGameMessage(INetLinker linker, EndGameMessage message)
 		{
-			GameWorld.Instance.OnEndGameMessage(meesage);
+			GameWorld.Instance.OnEndGameMessage(message);
 		}
 		
 		static void OnJoinRoomResponse(INetLinker linker, JoinRoomResponse response)

@@ -26,7 +26,7 @@ namespace GameWorld.PBMsgHandlers
 			PBHelper.Register<PayProductResult>(OnPayProductResult);
 		}
 		
-		static void OnChangeRefCodeResponse(INetLinker linker, ChangeRefCodeResponse messgae)
+		static void OnChangeRefCodeResponse(INetLinker linker, ChangeRefCodeResponse message)
 		{
 			// Each handler with AcquireMessage marks its message as received before the panel sees
 			// it.
@@ -34,46 +34,46 @@ namespace GameWorld.PBMsgHandlers
             UIManager.Command(
                 "ShopPanel",
                 new UIRequestGroup("refCodeResponse"), 
-                messgae);
+                message);
 		}
 		
-		static void OnCoinChangeMessage(INetLinker linker, CoinChangedMessage messgae)
+		static void OnCoinChangeMessage(INetLinker linker, CoinChangedMessage message)
 		{
-			GameWorld.Instance.OnCoinChangeMessage(messgae);
+			GameWorld.Instance.OnCoinChangeMessage(message);
 		}
 		
-		static void OnVIPChangedMessage(INetLinker linker, VIPChangedMessage messgae)
+		static void OnVIPChangedMessage(INetLinker linker, VIPChangedMessage message)
 		{
-			GameWorld.Instance.OnVIPChangedMessage(messgae);
+			GameWorld.Instance.OnVIPChangedMessage(message);
 		}
 		
-		static void OnTakeProductsResponse(INetLinker linker, TakeProductsResponse messgae)
+		static void OnTakeProductsResponse(INetLinker linker, TakeProductsResponse message)
 		{
 			GameWorld.Instance.AcquireMessage(TakeProductsResponse.Descriptor);
 			// Shows the shop before refreshing so the panel exists to take the product list.
 			UIManager.Show("ShopPanel");
-			UIManager.Refresh("ShopPanel", messgae);
+			UIManager.Refresh("ShopPanel", message);
 		}
 		
 		/// <summary>
 		/// Unlike PayProductResult, this one skips AcquireMessage, though both reach the panel
 		/// under the same "PayResponse" group.
 		/// </summary>
-		static void OnPayProductResponse(INetLinker linker, PayProductResponse messgae)
+		static void OnPayProductResponse(INetLinker linker, PayProductResponse message)
 		{
             UIManager.Command(
                 "ShopPanel",
                 new UIRequestGroup("PayResponse"),
-                messgae);
+                message);
         }
 
-		static void OnPayProductResult(INetLinker linker, PayProductResult messgae)
+		static void OnPayProductResult(INetLinker linker, PayProductResult message)
 		{
 			GameWorld.Instance.AcquireMessage(PayProductResult.Descriptor);
 			UIManager.Command(
                 "ShopPanel",
                 new UIRequestGroup("PayResponse"),
-                messgae);
+                message);
 		}
 	}
 }

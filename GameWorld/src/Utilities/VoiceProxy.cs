@@ -29,10 +29,10 @@ namespace GameWorld.Utilities
             public string clipLength;
             public string custom;
 
-            public ClipInfo(string length, string cs)
+            public ClipInfo(string length, string custom)
             {
                 this.clipLength = length;
-                this.custom = cs;
+                this.custom = custom;
             }
         }
 
