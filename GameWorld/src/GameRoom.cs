@@ -139,8 +139,8 @@ namespace GameWorld
         #endregion
         private int GetRealRoomSeat(int seatId)
         {
-            int i = Mathf.Abs(localPlayerSeat - seatId);
-            return i >= roomData.PeopleCount ? -1 : i;
+            int seatDistance = Mathf.Abs(localPlayerSeat - seatId);
+            return seatDistance >= roomData.PeopleCount ? -1 : seatDistance;
         }
 
     }

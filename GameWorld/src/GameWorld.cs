@@ -111,11 +111,11 @@ namespace GameWorld
             bool show=false;
 
             // 登陆界面
-            var obj=UObjectHelper.FindByPath(Launcher.Instance.transform,"UIRoot/LoginPanel");
-            if(obj!=null)
+            var loginPanelTransform=UObjectHelper.FindByPath(Launcher.Instance.transform,"UIRoot/LoginPanel");
+            if(loginPanelTransform!=null)
             {
-                obj.name="LoginPanel";
-                var loginPanel=obj.GetComponent<UI.LoginPanel>();
+                loginPanelTransform.name="LoginPanel";
+                var loginPanel=loginPanelTransform.GetComponent<UI.LoginPanel>();
                 if(loginPanel!=null)
                 {
                     // Each handler unsubscribes itself after the first call, so a panel shown
@@ -127,17 +127,17 @@ namespace GameWorld
                         loginPanel.gameObject.SetActive(true);
                         loginPanel.Prepared-=prepareHandler;
                     };
-                    System.Action InitializedHandler=null;
-                    InitializedHandler=delegate()
+                    System.Action initializedHandler=null;
+                    initializedHandler=delegate()
                     {
                         loginPanel.Show();
-                        loginPanel.Initialized-=InitializedHandler;
+                        loginPanel.Initialized-=initializedHandler;
                         // Connecting only once the login panel is initialized means OnConnected's
                         // first auto login runs with the panel ready.
                         GameServer.Instance.RequestConnect();
                     };
                     loginPanel.Prepared+=prepareHandler;
-                    loginPanel.Initialized+=InitializedHandler;
+                    loginPanel.Initialized+=initializedHandler;
                     loginPanel.Showed+=OnLoginPanelShowed;
                     show=true;
 
@@ -147,8 +147,8 @@ namespace GameWorld
             }
 
             // 音乐控制器
-            var audtserv=UObjectHelper.FindByPath(Launcher.Instance.transform,"AudioManager");
-            audioManager=audtserv.gameObject.GetComponent<AudioManager>();
+            var audioManagerTransform=UObjectHelper.FindByPath(Launcher.Instance.transform,"AudioManager");
+            audioManager=audioManagerTransform.gameObject.GetComponent<AudioManager>();
             // Music stops on the room panel and plays on the main and login panels; other panels
             // leave it as it is.
             UIManager.PanelPostShow+=(panel)=>
@@ -742,7 +742,7 @@ namespace GameWorld
         public void OnDisconnected(NetDisconnectReason reason,NetBufferReader reader)
         {
             // Reasons not listed in the switch leave the message empty but still show the dialog.
-            var needReconnct=true;
+            var askToReconnect=true;
             var data=new MessageBoxData();
             switch(reason)
             {
@@ -752,7 +752,7 @@ namespace GameWorld
                     data.message="连接服务器失败，是否重新连接？";
                     break;
                 case NetDisconnectReason.Timeout:
-                    needReconnct=false;
+                    askToReconnect=false;
                     // The counter is reset only in OnConnected. The first timeout reconnects
                     // silently; the second and later show the dialog.
                     ++reconnectCount;
@@ -763,9 +763,9 @@ namespace GameWorld
                     break;
             }
 
-            // needReconnct is false only for a timeout, so every other reason goes
+            // askToReconnect is false only for a timeout, so every other reason goes
             // straight to the retry or quit dialog.
-            if(!needReconnct && reconnectCount==1)
+            if(!askToReconnect && reconnectCount==1)
             {
                 //连接或传输超时，尝试重连1次
                 GameServer.Instance.RequestConnect();

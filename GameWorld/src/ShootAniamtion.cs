@@ -168,13 +168,13 @@ public class ShootAniamtion : MonoBehaviour {
 
         for (int i = 0; i < bullets.Length;i++)
         {
-            var tmp = bullets[i];
-            if (tmp.gameObject.activeSelf)
+            var bullet = bullets[i];
+            if (bullet.gameObject.activeSelf)
             {
                 continue;
             }
             lastIndex = i;
-            return tmp;
+            return bullet;
         }
         return null;
     }
