@@ -34,9 +34,9 @@ namespace CoreFoundation.Helpers {
             typeMap.Clear();
             assemblyMap.Clear();
 
-            var assemblys = AppDomain.CurrentDomain.GetAssemblies();
-            for (int i = 0; i < assemblys.Length; ++i) {
-                var assembly = assemblys[i];
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            for (int i = 0; i < assemblies.Length; ++i) {
+                var assembly = assemblies[i];
                 var assemblyName = assembly.GetName();
                 // A second assembly with the same simple name (one file loaded twice, as a test host
                 // does) is skipped: the first one enumerated wins, as for types.
@@ -160,15 +160,15 @@ namespace CoreFoundation.Helpers {
 
             // Remove non-serialized fields
             for (int i = 0; i < fieldInfos.Count; ++i) {
-                var firldInfo = fieldInfos[i];
+                var fieldInfo = fieldInfos[i];
 
                 // Static fields does not serialize
-                if (firldInfo.IsStatic) {
+                if (fieldInfo.IsStatic) {
                     continue;
                 }
 
                 // Remove non-serialized attribute fields
-                var nonSerializedAttribute = GetAttribute<NonSerializedAttribute>(firldInfo);
+                var nonSerializedAttribute = GetAttribute<NonSerializedAttribute>(fieldInfo);
                 if (nonSerializedAttribute != null) {
                     fieldInfos.RemoveAt(i);
                     // Step back after RemoveAt so the element that shifted into slot i is not
@@ -177,9 +177,9 @@ namespace CoreFoundation.Helpers {
                     continue;
                 }
 
-                if (!firldInfo.IsPublic) {
+                if (!fieldInfo.IsPublic) {
                     // Remove private fields without SerializeField attribute
-                    var serializeFieldAttribute = GetAttribute<SerializeField>(firldInfo);
+                    var serializeFieldAttribute = GetAttribute<SerializeField>(fieldInfo);
                     if (serializeFieldAttribute == null) {
                         fieldInfos.RemoveAt(i);
                         i--;
@@ -201,14 +201,14 @@ namespace CoreFoundation.Helpers {
             // Empty path do not need go next
             while (!string.IsNullOrEmpty(path)) {
                 if (IsArrayOrList(curType)) {
-                    var bra = path.IndexOf(']');
-                    if (bra < 0) {
+                    var ket = path.IndexOf(']');
+                    if (ket < 0) {
                         return null;
                     }
 
-                    // bra + 2 skips "]" and the following "."; Mathf.Min keeps Substring in range
+                    // ket + 2 skips "]" and the following "."; Mathf.Min keeps Substring in range
                     // when "]" is the last character.
-                    path = path.Substring(Mathf.Min(bra + 2, path.Length));
+                    path = path.Substring(Mathf.Min(ket + 2, path.Length));
                     curType = GetArrayOrListElementType(curType);
                     continue;
                 }
@@ -274,12 +274,12 @@ namespace CoreFoundation.Helpers {
             // Empty path do not need go next
             while (!string.IsNullOrEmpty(path)) {
                 if (IsArrayOrList(curType)) {
-                    var bra = path.IndexOf(']');
-                    if (bra < 0) {
+                    var ket = path.IndexOf(']');
+                    if (ket < 0) {
                         return null;
                     }
 
-                    path = path.Substring(Mathf.Min(bra + 2, path.Length));
+                    path = path.Substring(Mathf.Min(ket + 2, path.Length));
                     curType = GetArrayOrListElementType(curType);
                     continue;
                 }
@@ -522,16 +522,16 @@ namespace CoreFoundation.Helpers {
             return type.IsValueType ? Activator.CreateInstance(type) : null;
         }
 
-        public static TAttriburte GetAttribute<TAttriburte>(Type classType) where TAttriburte : Attribute {
-            return GetAttribute(classType, typeof(TAttriburte)) as TAttriburte;
+        public static TAttribute GetAttribute<TAttribute>(Type classType) where TAttribute : Attribute {
+            return GetAttribute(classType, typeof(TAttribute)) as TAttribute;
         }
 
-        public static TAttriburte GetAttribute<TClass, TAttriburte>() where TAttriburte : Attribute {
-            return GetAttribute(typeof(TClass), typeof(TAttriburte)) as TAttriburte;
+        public static TAttribute GetAttribute<TClass, TAttribute>() where TAttribute : Attribute {
+            return GetAttribute(typeof(TClass), typeof(TAttribute)) as TAttribute;
         }
 
-        public static TAttriburte GetAttribute<TAttriburte>(MemberInfo memberInfo) where TAttriburte : Attribute {
-            return GetAttribute(memberInfo, typeof(TAttriburte)) as TAttriburte;
+        public static TAttribute GetAttribute<TAttribute>(MemberInfo memberInfo) where TAttribute : Attribute {
+            return GetAttribute(memberInfo, typeof(TAttribute)) as TAttribute;
         }
 
         public static Attribute GetAttribute(MemberInfo memberInfo, Type attributeType) {
@@ -724,7 +724,7 @@ namespace CoreFoundation.Helpers {
 
             var objType = obj.GetType();
             var fieldInfos = objType.GetFields();
-            var properties = objType.GetProperties();
+            var propertyInfos = objType.GetProperties();
 
             var fields = new Dictionary<string, FieldInfo>();
             for (int i = 0; i < fieldInfos.Length; ++i) {
@@ -735,26 +735,26 @@ namespace CoreFoundation.Helpers {
                 fields.Add(fieldInfo.Name.TrimEnd('_'), fieldInfo);
             }
 
-            var properies = new Dictionary<string, PropertyInfo>();
-            for (int i = 0; i < properties.Length; ++i) {
-                var propertyInfo = properties[i];
-                properies.Add(propertyInfo.Name.TrimEnd('_'), propertyInfo);
+            var properties = new Dictionary<string, PropertyInfo>();
+            for (int i = 0; i < propertyInfos.Length; ++i) {
+                var propertyInfo = propertyInfos[i];
+                properties.Add(propertyInfo.Name.TrimEnd('_'), propertyInfo);
             }
 
             var etor = dictionary.GetEnumerator();
             while (etor.MoveNext()) {
                 FieldInfo fieldInfo = null;
-                PropertyInfo properyInfo = null;
+                PropertyInfo propertyInfo = null;
 
                 if (fields.TryGetValue(etor.Current.Key, out fieldInfo)) {
                     var memberValue = GetMemberValue(fieldInfo.FieldType, etor.Current.Value);
 
                     fieldInfo.SetValue(obj, memberValue);
                 }
-                else if (properies.TryGetValue(etor.Current.Key, out properyInfo) && properyInfo.CanWrite) {
-                    var memberValue = GetMemberValue(properyInfo.PropertyType, etor.Current.Value);
+                else if (properties.TryGetValue(etor.Current.Key, out propertyInfo) && propertyInfo.CanWrite) {
+                    var memberValue = GetMemberValue(propertyInfo.PropertyType, etor.Current.Value);
 
-                    properyInfo.SetValue(obj, memberValue, null);
+                    propertyInfo.SetValue(obj, memberValue, null);
                 }
             }
 
@@ -766,30 +766,30 @@ namespace CoreFoundation.Helpers {
         /// Enums take a name or a number; other value types go through Convert.ChangeType. Strings
         /// are passed through unchanged; list elements and dictionary values convert the same way.
         /// </summary>
-        static object GetMemberValue(Type memeberType, object memberData) {
+        static object GetMemberValue(Type memberType, object memberData) {
             object memberValue = memberData;
 
-            if (IsStruct(memeberType)) {
+            if (IsStruct(memberType)) {
                 // if Struct package child elements
-                var size = Create(memeberType);
+                var structObj = Create(memberType);
                 // A struct is boxed by Create, so filling it in place here reaches the same box
                 // that is returned.
-                CreateByMapImpl(size, memberData);
-                memberValue = size;
+                CreateByMapImpl(structObj, memberData);
+                memberValue = structObj;
             }
-            else if (memeberType.IsEnum) {
-                memberValue = memberData is string ? Enum.Parse(memeberType, (string)memberData) : Enum.ToObject(memeberType, Convert.ChangeType(memberData, Enum.GetUnderlyingType(memeberType)));
+            else if (memberType.IsEnum) {
+                memberValue = memberData is string ? Enum.Parse(memberType, (string)memberData) : Enum.ToObject(memberType, Convert.ChangeType(memberData, Enum.GetUnderlyingType(memberType)));
             }
-            else if (memeberType.IsValueType) {
+            else if (memberType.IsValueType) {
                 // Convert.ChangeType throws on unconvertible data and does not convert strings to
                 // enums.
-                memberValue = Convert.ChangeType(memberData, memeberType);
+                memberValue = Convert.ChangeType(memberData, memberType);
             }
-            else if (memeberType.IsGenericType) {
-                if (memeberType.GetGenericTypeDefinition() == typeof(List<>)) {
+            else if (memberType.IsGenericType) {
+                if (memberType.GetGenericTypeDefinition() == typeof(List<>)) {
                     // if List package child elements
                     var dataMap = (Dictionary<string, object>)memberData;
-                    var list = Create(memeberType) as IList;
+                    var list = Create(memberType) as IList;
 
                     for (int i = 0; i < dataMap.Count; ++i) {
                         object memberMapObj = null;
@@ -797,16 +797,16 @@ namespace CoreFoundation.Helpers {
                             Debug.LogException(new Exception($"Failed to fill List, because the data can not find the {i.ToString()} index"));
                         }
                         else {
-                            var listObj = GetMemberValue(memeberType.GetGenericArguments()[0], memberMapObj);
+                            var listObj = GetMemberValue(memberType.GetGenericArguments()[0], memberMapObj);
                             list.Add(listObj);
                         }
                     }
 
                     memberValue = list;
                 }
-                else if (memeberType.GetGenericTypeDefinition() == typeof(Dictionary<,>)) {
+                else if (memberType.GetGenericTypeDefinition() == typeof(Dictionary<,>)) {
                     // if Dictionary package child elements
-                    var types = memeberType.GetGenericArguments();
+                    var types = memberType.GetGenericArguments();
                     var keyType = types[0];
                     var valueType = types[1];
 
@@ -817,7 +817,7 @@ namespace CoreFoundation.Helpers {
                     }
 
                     var dataMap = (Dictionary<string, object>)memberData;
-                    var dictionary = Create(memeberType) as IDictionary;
+                    var dictionary = Create(memberType) as IDictionary;
 
                     var etor = dataMap.GetEnumerator();
                     while (etor.MoveNext()) {
@@ -830,12 +830,12 @@ namespace CoreFoundation.Helpers {
                     memberValue = dictionary;
                 }
                 else {
-                    Debug.LogException(new Exception($"Unsupported data type: {memeberType.Name}"));
+                    Debug.LogException(new Exception($"Unsupported data type: {memberType.Name}"));
                 }
             }
-            else if (memeberType != typeof(string)) {
+            else if (memberType != typeof(string)) {
                 // if obj package child elements
-                var objObj = Create(memeberType);
+                var objObj = Create(memberType);
                 CreateByMapImpl(objObj, memberData);
 
                 memberValue = objObj;
