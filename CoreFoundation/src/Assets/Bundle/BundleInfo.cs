@@ -60,7 +60,7 @@ namespace CoreFoundation.Assets.Bundle
         public uint CRC { get { return crc; } }
 
         public IBundleProcessor Processor { get { return bundleProcessor; } }
-        public IBundleDecryptor Encryptor { get { return bundleDecryptor; } }
+        public IBundleDecryptor Decryptor { get { return bundleDecryptor; } }
         public BundleInfo[] Dependencies { get { return dependencyInfos; } }
 
         /// <summary> 资源下载加载方式。</summary>

@@ -692,8 +692,8 @@ namespace CoreFoundation.Assets.Bundle
 
                     // Bytes are decrypted before loading, so the CRC applies to the decrypted
                     // data.
-                    if(bundleInfo.Encryptor != null)
-                        bytes = bundleInfo.Encryptor.Decrypt(bytes);
+                    if(bundleInfo.Decryptor != null)
+                        bytes = bundleInfo.Decryptor.Decrypt(bytes);
 
                     var request = AssetBundle.LoadFromMemoryAsync(bytes, bundleInfo.CRC);
                     handle.Depend(new AsyncOperationHandle(request));
@@ -766,8 +766,8 @@ namespace CoreFoundation.Assets.Bundle
                     return null;
                 }
 
-                if(bundleInfo.Encryptor != null)
-                    bytes = bundleInfo.Encryptor.Decrypt(bytes);
+                if(bundleInfo.Decryptor != null)
+                    bytes = bundleInfo.Decryptor.Decrypt(bytes);
 
                 var assetBundle = AssetBundle.LoadFromMemory(bytes, bundleInfo.CRC);
 
