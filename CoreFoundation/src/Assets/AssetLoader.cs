@@ -196,7 +196,7 @@ namespace CoreFoundation.Assets
         public AssetSceneHandle LoadSceneAsync(string name)
         {
             var handle = new AssetSceneHandle(name);
-            var coroutine = StartCoroutine((Func<AssetSceneHandle, IEnumerator>) RequestLoadSceneAsync, handle);
+            var coroutine = StartCoroutine(RequestLoadSceneAsync, handle);
             handle.Depend(coroutine);
             return handle;
         }
@@ -204,7 +204,7 @@ namespace CoreFoundation.Assets
         public AssetSceneHandle UnloadSceneAsync(string name)
         {
             var handle = new AssetSceneHandle(name);
-            var coroutine = StartCoroutine((Func<AssetSceneHandle, IEnumerator>) RequestUnloadSceneAsync, handle);
+            var coroutine = StartCoroutine(RequestUnloadSceneAsync, handle);
             handle.Depend(coroutine);
             return handle;
         }
@@ -250,8 +250,7 @@ namespace CoreFoundation.Assets
                 return null;
             }
 
-            var result = wr.Target as Object;
-            return result;
+            return wr.Target as Object;
         }
 
         private IEnumerator RequestLoadAsync(AssetHandle param)

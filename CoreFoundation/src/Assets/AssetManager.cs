@@ -43,44 +43,37 @@ namespace CoreFoundation.Assets
 
         public static Object Load(string name)
         {
-            var result = loader.Load(name, null);
-            return result;
+            return loader.Load(name, null);
         }
 
         public static Object Load(string name, Type type)
         {
-            var result = loader.Load(name, type);
-            return result;
+            return loader.Load(name, type);
         }
 
         public static AssetHandle LoadAsync(string name)
         {
-            var result = loader.LoadAsync(name, null);
-            return result;
+            return loader.LoadAsync(name, null);
         }
 
         public static AssetHandle LoadAsync<T>(string name) where T : Object
         {
-            var result = loader.LoadAsync(name, typeof(T));
-            return result;
+            return loader.LoadAsync(name, typeof(T));
         }
 
         public static AssetHandle LoadAsync(string name, Type type)
         {
-            var result = loader.LoadAsync(name, type);
-            return result;
+            return loader.LoadAsync(name, type);
         }
 
         public static bool Unload(string name)
         {
-            var result = loader.Unload(name);
-            return result;
+            return loader.Unload(name);
         }
 
         public static YieldHandle RefreshAsync(bool deepMode)
         {
-            var result = loader.Refresh(deepMode);
-            return result;
+            return loader.Refresh(deepMode);
         }
 
         internal static void SetLoader(AssetLoader assetLoader)
@@ -122,23 +115,19 @@ namespace CoreFoundation.Assets
         }
 
         internal static bool LoadScene(string name) {
-            var result = loader.LoadScene(name);
-            return result;
+            return loader.LoadScene(name);
         }
 
         internal static bool UnloadScene(string name) {
-            var result = loader.UnloadScene(name);
-            return result;
+            return loader.UnloadScene(name);
         }
 
         internal static YieldHandle LoadSceneAsync(string name) {
-            var result = loader.LoadSceneAsync(name);
-            return result;
+            return loader.LoadSceneAsync(name);
         }
 
         internal static YieldHandle UnloadSceneAsync(string name) {
-            var result = loader.UnloadSceneAsync(name);
-            return result;
+            return loader.UnloadSceneAsync(name);
         }
         #endregion
 

@@ -32,8 +32,7 @@ namespace CoreFoundation.Assets.Bundle {
             if (!string.IsNullOrEmpty(rootPath)) {
                 rootPath = IOHelper.AdjustPath(rootPath);
 
-                var len = rootPath.Length;
-                if (rootPath[len - 1] != '/') {
+                if (rootPath[rootPath.Length - 1] != '/') {
                     rootPath += "/";
                 }
             }
