@@ -105,15 +105,15 @@ namespace CoreFoundation.Utilities {
                     components = go.GetComponents<Component>();
                 }
                 for (int i = 0; i < components.Length; ++i) {
-                    Component com = components[i];
-                    if (com == null) {
+                    Component component = components[i];
+                    if (component == null) {
                         continue;
                     }
-                    var type = com.GetType();
+                    var type = component.GetType();
                     if (IsExcludeComponentType(type)) {
                         continue;
                     }
-                    list.Add(com);
+                    list.Add(component);
                 }
             }
 
@@ -180,8 +180,8 @@ namespace CoreFoundation.Utilities {
 
         bool IsExcludeComponentType(Type type) {
             for (int i = 0; i < excludeComponentTypes.Length; ++i) {
-                Type eType = excludeComponentTypes[i];
-                if (Helpers.ReflectHelper.IsAssignableTo(type, eType)) {
+                Type excludeType = excludeComponentTypes[i];
+                if (Helpers.ReflectHelper.IsAssignableTo(type, excludeType)) {
                     return true;
                 }
             }
@@ -190,8 +190,8 @@ namespace CoreFoundation.Utilities {
 
         bool IsIncludeMemberType(Type type) {
             for (int i = 0; i < includeMemberTypes.Length; ++i) {
-                Type eType = includeMemberTypes[i];
-                if (Helpers.ReflectHelper.IsAssignableTo(type, eType)) {
+                Type includeType = includeMemberTypes[i];
+                if (Helpers.ReflectHelper.IsAssignableTo(type, includeType)) {
                     return true;
                 }
             }
