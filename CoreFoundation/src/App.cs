@@ -14,7 +14,7 @@ namespace CoreFoundation
             get { return Launcher.Instance.gameObject; }
         }
 
-        public static Transform tranform
+        public static Transform transform
         {
             get { return Launcher.Instance.transform; }
         }
