@@ -35,7 +35,7 @@ namespace CoreFoundation
 
         public bool Add(string name, int count)
         {
-            return Add(name, count, -1);
+            return Add(name, count, (int)SpawnerIncreaseMode.Multiple);
         }
 
         /// <summary>

@@ -153,7 +153,7 @@ namespace CoreFoundation
         public ObjectSpawner()
         {
             builder = null;
-            IncreaseMode = 0;
+            IncreaseMode = (int)SpawnerIncreaseMode.Add;
             Template = default(T);
             UserData = null;
             // The recycler is bound to this spawner, so an IPoolObject handed it in OnBuilded can
@@ -490,17 +490,17 @@ namespace CoreFoundation
             }
 
             // 已使用完毕
-            if (IncreaseMode == 0)
+            if (IncreaseMode == (int)SpawnerIncreaseMode.Add)
             {
                 // 动态增长
                 Rebuild(Capacity + originCount);
             }
-            else if (IncreaseMode == -1)
+            else if (IncreaseMode == (int)SpawnerIncreaseMode.Multiple)
             {
                 // 自动增长
                 Rebuild(Capacity * 2);
             }
-            else if (IncreaseMode == -2)
+            else if (IncreaseMode == (int)SpawnerIncreaseMode.Recovery)
             {
                 // 循环使用
                 while (!Recycle(itemPool[stopIndex].itemObject))
