@@ -152,7 +152,7 @@ namespace CoreFoundation
 
         private void OnAssetLoaded(AssetHandle handle, object[] userDatas)
         {
-            int cnt = (int)userDatas[0];
+            int count = (int)userDatas[0];
             int increaseMode = (int)userDatas[1];
 
             string name = handle.Name;
@@ -173,7 +173,7 @@ namespace CoreFoundation
                 return;
             }
 
-            var objs = UObjectHelper.Clone(handle.Asset, cnt);
+            var clones = UObjectHelper.Clone(handle.Asset, count);
 
             // free asset ahead
             AssetManager.Unload(name);
@@ -210,18 +210,18 @@ namespace CoreFoundation
 
             if (AssetsConverter != null)
             {
-                objs = AssetsConverter(objs);
+                clones = AssetsConverter(clones);
             }
 
-            if (spawner.Build(objs))
+            if (spawner.Build(clones))
             {
                 spawnerMap[id] = spawner;
             }
             else
             {
                 // A failed build destroys the clones here so they are not left in the scene.
-                for (int i = 0; i < objs.Length; i++)
-                    UObjectHelper.Destroy(objs[i]);
+                for (int i = 0; i < clones.Length; i++)
+                    UObjectHelper.Destroy(clones[i]);
                 spawnerMap.Remove(id);
             }
         }

@@ -120,12 +120,12 @@ namespace CoreFoundation
             if (!Holds(node.name))
                 return null;
 
-            DirectoryNode _node = null;
+            DirectoryNode added = null;
             for (int i = 0; i < children.Count; i++)
             {
-                _node = children[i].Add(node);
-                if (_node != null)
-                    return _node;
+                added = children[i].Add(node);
+                if (added != null)
+                    return added;
             }
 
             if (node.parent != null)
@@ -170,8 +170,8 @@ namespace CoreFoundation
         /// </summary>
         public void Refresh()
         {
-            List<string> _files = new List<string>();
-            _files.AddRange(fileList);
+            List<string> oldFiles = new List<string>();
+            oldFiles.AddRange(fileList);
             fileList.Clear();
             // False avoids events during the rescan; the difference below raises them once.
             CollectFileList(false);
@@ -182,14 +182,14 @@ namespace CoreFoundation
                 child.Refresh();
             }
 
-            var files = fileList.Except(_files, IgnoreCaseComparer.Default).ToList();
-            var _files_ = _files.Except(fileList, IgnoreCaseComparer.Default).ToList();
+            var addedFiles = fileList.Except(oldFiles, IgnoreCaseComparer.Default).ToList();
+            var removedFiles = oldFiles.Except(fileList, IgnoreCaseComparer.Default).ToList();
 
-            for (int i = 0; i < files.Count; i++)
-                TouchFileAdded(files[i]);
+            for (int i = 0; i < addedFiles.Count; i++)
+                TouchFileAdded(addedFiles[i]);
 
-            for (int i = 0; i < _files_.Count; i++)
-                TouchFileRemoved(_files_[i]);
+            for (int i = 0; i < removedFiles.Count; i++)
+                TouchFileRemoved(removedFiles[i]);
         }
 
         /// <summary>
@@ -238,8 +238,8 @@ namespace CoreFoundation
         /// </summary>
         private void CollectFileList(bool hasEvent)
         {
-            DirectoryInfo tDir = new DirectoryInfo(name);
-            FileInfo[] files = tDir.GetFiles("*", SearchOption.AllDirectories);
+            DirectoryInfo directory = new DirectoryInfo(name);
+            FileInfo[] files = directory.GetFiles("*", SearchOption.AllDirectories);
             for (int i = 0; i < files.Length; i++)
             {
                 var fileInfo = files[i];

@@ -97,16 +97,16 @@ namespace CoreFoundation
 			{
 				// settingList is matched to platformList by index, so both lists must stay the
 				// same length and order.
-				PlatformSetting t = settingList[index];
-				if (t.Overridden)
+				PlatformSetting setting = settingList[index];
+				if (setting.Overridden)
 				{
-					platformSetting = t;
+					platformSetting = setting;
 				}
 				else
 				{
 					// A non-overridden platform entry is attached to the default setting rather
 					// than replacing it, so the default must be assigned.
-					platformSetting.SetAgent(t);
+					platformSetting.SetAgent(setting);
 				}
 			}
 

@@ -134,9 +134,9 @@ namespace CoreFoundation
 			{
 				// Both gradients are sampled at the same point, then a random blend between the
 				// two colours is returned.
-				Color t1 = GetGradientColor(gradient1, percentage);
-				Color t2 = GetGradientColor(gradient2, percentage);
-				return GetRandomColor(t1, t2);
+				Color color1 = GetGradientColor(gradient1, percentage);
+				Color color2 = GetGradientColor(gradient2, percentage);
+				return GetRandomColor(color1, color2);
 			}
 
 			return Value;
@@ -195,18 +195,18 @@ namespace CoreFoundation
 				else if (mode == LoopMode.PingPong)
 				{
 
-					// For t = 2.3, c = 3 is odd so t becomes 0.3 (rising); for t = 1.3, c = 2 is
+					// For t = 2.3, ceil = 3 is odd so t becomes 0.3 (rising); for t = 1.3, ceil = 2 is
 					// even so t becomes 0.7 (falling).
-					var c = Mathf.CeilToInt(t);
-					var f = Mathf.FloorToInt(t);
+					var ceil = Mathf.CeilToInt(t);
+					var floor = Mathf.FloorToInt(t);
 
-					if (c % 2 == 0)
+					if (ceil % 2 == 0)
 					{
-						t = (c - t);
+						t = (ceil - t);
 					}
 					else
 					{
-						t = t - f;
+						t = t - floor;
 					}
 
 					color = gradient.Evaluate(t);

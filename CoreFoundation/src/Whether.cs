@@ -100,7 +100,7 @@ namespace CoreFoundation
 		public void Succeed()
 		{
 			// Or starts from the current value, so one success makes it true for good.
-			bool current = true;
+			bool succeeded = true;
 			switch (mode)
 			{
 				case Mode.And:
@@ -109,7 +109,7 @@ namespace CoreFoundation
 					Value = Value;
 					break;
 				case Mode.Or:
-					Value = Value | current;
+					Value = Value | succeeded;
 					break;
 				default:
 					// Override, the default mode, takes the latest outcome as the value.
