@@ -185,7 +185,7 @@ namespace CoreFoundation
 
                     // This follows Unity's rule: a non-public field counts only when it carries
                     // SerializeField.
-                    if (!(fieldInfo).IsPublic)
+                    if (!fieldInfo.IsPublic)
                     {
                         var serializeField = ReflectHelper.GetAttribute<SerializeField>(memberInfo);
                         if (serializeField == null)

@@ -149,10 +149,8 @@ namespace CoreFoundation
 		/// <returns>The color.</returns>
 		private Color GetRandomColor(Gradient gradient)
 		{
-			Color color = Color.white;
 			float t = UnityEngine.Random.Range(0, 1.0f);
-			color = gradient.Evaluate(t);
-			return color;
+			return gradient.Evaluate(t);
 		}
 
 		/// <summary>
@@ -163,10 +161,8 @@ namespace CoreFoundation
 		/// <returns>Result.</returns>
 		private Color GetRandomColor(Color color1, Color color2)
 		{
-			Color color = Color.white;
 			float t = UnityEngine.Random.Range(0, 1.0f);
-			color = Color.Lerp(color1, color2, t);
-			return color;
+			return Color.Lerp(color1, color2, t);
 		}
 
 		/// <summary>
@@ -177,8 +173,7 @@ namespace CoreFoundation
 		/// <returns>The color.</returns>
 		private Color GetGradientColor(Gradient gradient, float t)
 		{
-			Color color = Color.white;
-			color = gradient.Evaluate(t);
+			Color color = gradient.Evaluate(t);
 			// Only values above 1 are remapped; values below 0 go straight to Evaluate, which
 			// clamps them.
 			if (t > 1.0f)
