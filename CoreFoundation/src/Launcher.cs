@@ -196,10 +196,10 @@ namespace CoreFoundation
 			{
 				// A setup step that breaks is reported as Skipped and the loop moves on to the
 				// next step.
-				var validIter = App.BreakCoroutine(setupList[i].Prepare(), CoroutineState.Skipped);
-				while (validIter.MoveNext())
+				var setupIter = App.BreakCoroutine(setupList[i].Prepare(), CoroutineState.Skipped);
+				while (setupIter.MoveNext())
 				{
-					yield return validIter.Current;
+					yield return setupIter.Current;
 				}
 			}
 
@@ -253,10 +253,10 @@ namespace CoreFoundation
 
 			for (int i = 0; i < setupList.Count; ++i)
 			{
-				var validIter = App.BreakCoroutine(setupList[i].Initialize(), CoroutineState.Skipped);
-				while (validIter.MoveNext())
+				var setupIter = App.BreakCoroutine(setupList[i].Initialize(), CoroutineState.Skipped);
+				while (setupIter.MoveNext())
 				{
-					yield return validIter.Current;
+					yield return setupIter.Current;
 				}
 			}
 

@@ -176,8 +176,8 @@ namespace CoreFoundation
 				float maxValue = curve2.Evaluate(time);
 				// The random pick between the two curve outputs is itself then scaled by min and
 				// max.
-				float value = UnityEngine.Random.Range(minValue, maxValue);
-				return min + (max - min) * value;
+				float picked = UnityEngine.Random.Range(minValue, maxValue);
+				return min + (max - min) * picked;
 			}
 
 			// return constant value.
