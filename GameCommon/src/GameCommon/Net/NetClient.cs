@@ -101,8 +101,7 @@ namespace GameCommon.Net
         public void Connect(string host, int port)
         {
             IPAddress addr = NetworkHelper.GetHostAddressForType(host, ipProtocol);
-            string connect = addr.ToString();
-            var conn = proxy.Connect(connect, port);
+            var conn = proxy.Connect(addr.ToString(), port);
             ((NetLinker)linker).SetProxy(conn);
         }
 
@@ -131,11 +130,9 @@ namespace GameCommon.Net
                     }
                     else if (status == NetConnectionStatus.Disconnected)
                     {
-                        int pos = im.PositionInBytes;
-                        int length = im.LengthBytes;
                         // This reset is overwritten below before any handler sees the reader;
                         // handlers get the reason rewritten into writer's buffer.
-                        reader.Reset(im.Data, pos, length);
+                        reader.Reset(im.Data, im.PositionInBytes, im.LengthBytes);
                         string reason = im.ReadString();
                         var reasonV = GetDisconnectInfo(im, reason);
                         if(Disconnected != null)
@@ -184,7 +181,7 @@ namespace GameCommon.Net
                             {
                                 // DynamicInvoke wraps handler exceptions; one is printed and the
                                 // next handler still runs.
-                                bool isHandled = (bool)del.DynamicInvoke(linker, reader, (int)im.SequenceChannel);
+                                bool isHandled = (bool)del.DynamicInvoke(linker, reader, im.SequenceChannel);
                                 if (isHandled)
                                 {
                                     break;

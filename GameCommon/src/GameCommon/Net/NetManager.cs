@@ -53,7 +53,7 @@ namespace GameCommon.Net
                 // unhandled.
                 server.MessageHandled += (linker, reader, type) =>
                 {
-                    if (type == 2)
+                    if (type == PBHelper.MessageType)
                     {
                         return PBHelper.HandleMessage(linker, reader);
                     }
@@ -92,7 +92,7 @@ namespace GameCommon.Net
                 client = new NetClient(connectKey);
                 client.MessageHandled += (linker, reader, type) =>
                 {
-                    if (type == 2)
+                    if (type == PBHelper.MessageType)
                     {
                         return PBHelper.HandleMessage(linker, reader);
                     }

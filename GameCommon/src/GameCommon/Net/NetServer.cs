@@ -111,9 +111,7 @@ namespace GameCommon.Net
                     }
                     else if (status == NetConnectionStatus.Disconnected)
                     {
-                        int pos = im.PositionInBytes;
-                        int length = im.LengthBytes;
-                        reader.Reset(im.Data, pos, length);
+                        reader.Reset(im.Data, im.PositionInBytes, im.LengthBytes);
                         string reason = im.ReadString();
                         var reasonV = GetDisconnectInfo(im, reason);
                         if (Disconnected != null)
@@ -163,7 +161,7 @@ namespace GameCommon.Net
                             reader.Reset(im.Data, im.PositionInBytes, im.LengthBytes);
                             try
                             {
-                                bool isHandled = (bool)del.DynamicInvoke(linker, reader, (int)type);
+                                bool isHandled = (bool)del.DynamicInvoke(linker, reader, type);
                                 if (isHandled)
                                 {
                                     break;
