@@ -102,7 +102,7 @@ namespace GameCommon.Net
         {
             IPAddress addr = NetworkHelper.GetHostAddressForType(host, ipProtocol);
             var conn = proxy.Connect(addr.ToString(), port);
-            ((NetLinker)linker).SetProxy(conn);
+            ((NetLinker)linker).SetConnection(conn);
         }
 
         public void Stop()
@@ -134,7 +134,7 @@ namespace GameCommon.Net
                         // handlers get the reason rewritten into writer's buffer.
                         reader.Reset(im.Data, im.PositionInBytes, im.LengthBytes);
                         string reason = im.ReadString();
-                        var reasonV = GetDisconnectInfo(im, reason);
+                        var disconnectReason = GetDisconnectInfo(im, reason);
                         if(Disconnected != null)
                         {
                             // Each subscriber and listener gets a freshly rebuilt reader, so one
@@ -145,7 +145,7 @@ namespace GameCommon.Net
                                 writer.Reset();
                                 writer.Put(reason);
                                 reader.Reset(writer.Buffer, 0, writer.Length);
-                                del.DynamicInvoke(linker, reasonV, reader);
+                                del.DynamicInvoke(linker, disconnectReason, reader);
                             }
                         }
                         foreach (var listener in listenerList.ToArray())
@@ -153,7 +153,7 @@ namespace GameCommon.Net
                             writer.Reset();
                             writer.Put(reason);
                             reader.Reset(writer.Buffer, 0, writer.Length);
-                            listener.OnDisconnected(linker, reasonV, reader);
+                            listener.OnDisconnected(linker, disconnectReason, reader);
                         }
                     }
                 }

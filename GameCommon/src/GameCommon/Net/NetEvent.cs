@@ -92,7 +92,7 @@ namespace GameCommon.Net
 		void OnConnected(INetLinker linker);
 
 		///<summary>断开事件</summary>
-		void OnDisconnected(INetLinker linker, NetDisconnectReason Reason, NetBufferReader Buffer);
+		void OnDisconnected(INetLinker linker, NetDisconnectReason reason, NetBufferReader reader);
 
 		///<summary>消息事件</summary>
 		void OnMessage(INetLinker linker, NetBufferReader reader);

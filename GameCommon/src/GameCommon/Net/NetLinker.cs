@@ -5,8 +5,8 @@ using Lidgren.Network;
 namespace GameCommon.Net
 {
     /// <summary>
-    /// Holds one Lidgren connection; the connection may be swapped in later through SetProxy while
-    /// the same linker object is kept.
+    /// Holds one Lidgren connection; the connection may be swapped in later through SetConnection
+    /// while the same linker object is kept.
     /// </summary>
     internal class NetLinker : INetLinker
     {
@@ -97,7 +97,7 @@ namespace GameCommon.Net
             connection.Disconnect(byeMsg ?? string.Empty);
         }
 
-        internal void SetProxy(NetConnection connection)
+        internal void SetConnection(NetConnection connection)
         {
             this.connection = connection;
         }

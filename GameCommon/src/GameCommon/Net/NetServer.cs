@@ -113,7 +113,7 @@ namespace GameCommon.Net
                     {
                         reader.Reset(im.Data, im.PositionInBytes, im.LengthBytes);
                         string reason = im.ReadString();
-                        var reasonV = GetDisconnectInfo(im, reason);
+                        var disconnectReason = GetDisconnectInfo(im, reason);
                         if (Disconnected != null)
                         {
                             foreach (var del in Disconnected.GetInvocationList())
@@ -121,7 +121,7 @@ namespace GameCommon.Net
                                 writer.Reset();
                                 writer.Put(reason);
                                 reader.Reset(writer.Buffer, 0, writer.Length);
-                                del.DynamicInvoke(linker, reasonV, reader);
+                                del.DynamicInvoke(linker, disconnectReason, reader);
                             }
                         }
                         foreach (var listener in listenerList.ToArray())
@@ -129,7 +129,7 @@ namespace GameCommon.Net
                             writer.Reset();
                             writer.Put(reason);
                             reader.Reset(writer.Buffer, 0, writer.Length);
-                            listener.OnDisconnected(linker, reasonV, reader);
+                            listener.OnDisconnected(linker, disconnectReason, reader);
                         }
                         // Removed only after all handlers run, so they can still see the linker in
                         // LinkerList.
@@ -267,7 +267,7 @@ namespace GameCommon.Net
             }
             else
             {
-                ((NetLinker)linker).SetProxy(im.SenderConnection);
+                ((NetLinker)linker).SetConnection(im.SenderConnection);
             }
             return linker;
         }
