@@ -335,8 +335,8 @@ namespace GameCommon.Common
 					// A pair with a joker can only hold one joker, since two would already make
 					// three of a kind. The joker copies the highest card.
 					byte maxCardByCount1 = GetMaxCardByCount(cards, 1);
-					byte number1 = tempCards[0];
-					byte jokerCard = (byte)(number1 | maxCardByCount1);
+					byte bareJoker = tempCards[0];
+					byte jokerCard = (byte)(bareJoker | maxCardByCount1);
 					cards.Add(jokerCard);
 					return;
 				case ComboCardType.Three:
@@ -344,17 +344,17 @@ namespace GameCommon.Common
 					if (count == 1)
 					{
 						byte pairMaxCard = GetMaxCardByCount(cards, 2);
-						foreach (byte number2 in tempCards)
+						foreach (byte joker in tempCards)
 						{
-							cards.Add((byte)(number2 | pairMaxCard));
+							cards.Add((byte)(joker | pairMaxCard));
 						}
 					}
 					else
 					{
 						byte highestMaxCard = GetMaxCardByCount(cards, 1);
-						foreach (byte number2 in tempCards)
+						foreach (byte joker in tempCards)
 						{
-							cards.Add((byte)(number2 | highestMaxCard));
+							cards.Add((byte)(joker | highestMaxCard));
 						}
 					}
 					return;
@@ -370,12 +370,12 @@ namespace GameCommon.Common
 					for (int i = 0; i < cardCount - 1; i++)
 					{
 						byte curCard = cards[i];
-						int leftStrait = ((curCard & 0x0f) - ((cards[i + 1] & 0x0f) == 0x0e ? 0x01 : (cards[i + 1] & 0x0f)) - 1);
-						if (leftStrait == 0)
+						int gapCount = ((curCard & 0x0f) - ((cards[i + 1] & 0x0f) == 0x0e ? 0x01 : (cards[i + 1] & 0x0f)) - 1);
+						if (gapCount == 0)
 						{
 							continue;
 						}
-						for (int j = 0; j < leftStrait; j++)
+						for (int j = 0; j < gapCount; j++)
 						{
 							byte joker = (byte)((jokerColor << 0x04) | ((curCard & 0x0f) - 1 - j));
 							tempCards[jokerIndex] |= joker;
@@ -393,17 +393,17 @@ namespace GameCommon.Common
 					// min(10,14)+1 = 11, so the joker becomes 10.
 					if (leftJokerCount != 0)
 					{
-						byte front1 = (byte)(cards[0] & 0x0f);
-						int rangeEnd = Math.Min(front1 + leftJokerCount, 14) + 1;
-						for (int i = front1 + 1; i < rangeEnd; i++)
+						byte topNumber = (byte)(cards[0] & 0x0f);
+						int rangeEnd = Math.Min(topNumber + leftJokerCount, 14) + 1;
+						for (int i = topNumber + 1; i < rangeEnd; i++)
 						{
-							byte joker1 = (byte)((jokerColor << 0x04) | i);
-							tempCards[jokerIndex] |= joker1;
+							byte joker = (byte)((jokerColor << 0x04) | i);
+							tempCards[jokerIndex] |= joker;
 							++jokerIndex;
 						}
 						leftJokerCount = tempCards.Count - jokerIndex;
-						byte back1 = (byte)(cards[cardCount - 1] & 0x0f);
-						for (int i = back1 - leftJokerCount; i < back1; i++)
+						byte bottomNumber = (byte)(cards[cardCount - 1] & 0x0f);
+						for (int i = bottomNumber - leftJokerCount; i < bottomNumber; i++)
 						{
 							byte joker = (byte)((jokerColor << 0x04) | i);
 							tempCards[jokerIndex] |= joker;
@@ -445,9 +445,9 @@ namespace GameCommon.Common
 					// Count 2 finds the highest rank with at least two copies. This covers both a
 					// triple plus one joker and a pair plus two jokers.
 					byte maxCardByCount2 = GetMaxCardByCount(cards, 2);
-					foreach (byte number3 in tempCards)
+					foreach (byte joker in tempCards)
 					{
-						cards.Add((byte)(number3 | maxCardByCount2));
+						cards.Add((byte)(joker | maxCardByCount2));
 					}
 					return;
 				case ComboCardType.FiveOfKind:

@@ -289,10 +289,10 @@ namespace GameCommon.Common
 		public bool HasStraight(byte[] numbers, int count)
 		{
 			// Scans from 1 so an ace can start a low straight. Up to joker empty ranks may sit
-			// inside a run, and continuousCount is how many are used. When gaps exceed jokers, the
+			// inside a run, and gapCount is how many are used. When gaps exceed jokers, the
 			// scan restarts at the first card after the first gap (tempStartIndex).
 			int joker = numberCounts[JokerNumber];
-			int continuousCount = 0;
+			int gapCount = 0;
 			int startIndex = -1;
 			int tempStartIndex = 0;
 			for (int i = 0x01; i < numbers.Length; i++)
@@ -306,15 +306,15 @@ namespace GameCommon.Common
 					}
 					else
 					{
-						++continuousCount;
+						++gapCount;
 					} 
 					if (tempStartIndex == 0)
 					{
 						tempStartIndex = -1;
 					}
-					if (continuousCount > joker)
+					if (gapCount > joker)
 					{
-						continuousCount = 0;
+						gapCount = 0;
 						if (tempStartIndex != -1)
 						{
 							startIndex = tempStartIndex;
@@ -340,7 +340,7 @@ namespace GameCommon.Common
 					}
 
 					// 判定循环
-					if ((i - startIndex + 1) >= (count - (joker - continuousCount)))
+					if ((i - startIndex + 1) >= (count - (joker - gapCount)))
 					{
 						return true;
 					}
