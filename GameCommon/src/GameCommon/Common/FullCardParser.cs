@@ -77,18 +77,18 @@ namespace GameCommon.Common
 		///<summary>是否同花十三水</summary>
 		private static bool IsRoyalFlush()
 		{
-			byte[][] colorsCounts = cardSet.CardCounts;
-			int colorCount = colorsCounts.Length;
+			byte[][] cardCounts = cardSet.CardCounts;
+			int colorCount = cardCounts.Length;
 			for (int i = 0x00; i < colorCount; i++)
 			{
-				byte[] colorCounts = colorsCounts[i];
-				int numberCount = colorCounts.Length;
+				byte[] numberCounts = cardCounts[i];
+				int numberCount = numberCounts.Length;
 				bool isRoyalFlush = true;
 				// Requires ranks 1 to 14 all present in one suit, which is 13 distinct ranks with
 				// the ace counted at both ends.
 				for (int j = 0x01; j < numberCount; j++)
 				{
-					if (colorCounts[j] == 0x00)
+					if (numberCounts[j] == 0x00)
 					{
 						isRoyalFlush = false;
 						break;
@@ -121,15 +121,15 @@ namespace GameCommon.Common
 		///<summary>是否三同花顺</summary>
 		private static bool IsAllStraightFlush()
 		{
-			int count = 0x00;
-			int count1 = 0x00;
+			int threeCount = 0x00;
+			int fiveCount = 0x00;
 
-			byte[][] colorsCounts = cardSet.CardCounts;
-			int colorCount = colorsCounts.Length;
+			byte[][] cardCounts = cardSet.CardCounts;
+			int colorCount = cardCounts.Length;
 			for (int i = 0x00; i < colorCount; i++)
 			{
-				byte[] colorCounts = colorsCounts[i];
-				int numberCount = colorCounts.Length;
+				byte[] numberCounts = cardCounts[i];
+				int numberCount = numberCounts.Length;
 				// A suit's card count fixes its straights: fives, and a three when three cards are
 				// left over. Each start of the first five is tried on fresh counts, and the rest must
 				// hold the others. Exactly two fives and one three are needed overall.
@@ -137,22 +137,22 @@ namespace GameCommon.Common
 				int threes = (cardSet.ColorCounts[i] % 0x05) / 0x03;
 				for (int j = 0x01; j <= numberCount - 0x05; j++)
 				{
-					Array.Copy(colorCounts, numberCountCache, numberCount);
+					Array.Copy(numberCounts, numberCountCache, numberCount);
 					if (fives > 0)
 					{
-						int straightEndCardCount = TakeStraight(numberCountCache, j, 5);
-						if (straightEndCardCount == -1)
+						int straightEnd = TakeStraight(numberCountCache, j, 5);
+						if (straightEnd == -1)
 						{
 							break;
 						}
-						j = straightEndCardCount - 5 + 1;
+						j = straightEnd - 5 + 1;
 					}
 					bool isSplit = (fives < 2 || TakeStraight(numberCountCache, 0x01, 5) != -1)
 						&& (threes == 0 || TakeStraight(numberCountCache, 0x01, 3) != -1);
 					if (isSplit)
 					{
-						count += threes;
-						count1 += fives;
+						threeCount += threes;
+						fiveCount += fives;
 					}
 					if (isSplit || fives == 0)
 					{
@@ -160,7 +160,7 @@ namespace GameCommon.Common
 					}
 				}
 			}
-			return (count == 0x01) && (count1 == 0x02);
+			return (threeCount == 0x01) && (fiveCount == 0x02);
 		}
 
 		///<summary>是否三套四条</summary>
@@ -200,21 +200,21 @@ namespace GameCommon.Common
 				// straight is then taken from the rest, and the remaining three must form a
 				// straight.
 				Array.Copy(numberCounts, numberCountCache, numberCount);
-				int straightEndCardCount = TakeStraight(numberCountCache, i, 5);
-				if (straightEndCardCount == -1)
+				int straightEnd = TakeStraight(numberCountCache, i, 5);
+				if (straightEnd == -1)
 				{
 					return false;
 				}
-				i = straightEndCardCount - 5 + 1;
+				i = straightEnd - 5 + 1;
 				for (int j = 0x01; j <= numberCount - 0x05; j++)
 				{
 					Array.Copy(numberCountCache, numberCountCache1, numberCount);
-					int jStraightEndCardCount = TakeStraight(numberCountCache1, j, 0x05);
-					if (jStraightEndCardCount == -1)
+					int secondStraightEnd = TakeStraight(numberCountCache1, j, 0x05);
+					if (secondStraightEnd == -1)
 					{
 						break;
 					}
-					j = jStraightEndCardCount - 0x05 + 0x01;
+					j = secondStraightEnd - 0x05 + 0x01;
 					if (TakeStraight(numberCountCache1, 0x01, 0x03) != -1)
 					{
 						return true;
@@ -228,8 +228,8 @@ namespace GameCommon.Common
 		///<summary>是否三同花</summary>
 		private static bool IsAllFlush()
 		{
-			int count = 0x00;
-			int count5 = 0x00;
+			int threeCount = 0x00;
+			int fiveCount = 0x00;
 
 			//有两个五张，剩余为三张
 			byte[] colorCounts = cardSet.ColorCounts;
@@ -238,12 +238,12 @@ namespace GameCommon.Common
 			{
 				int curCardCount = colorCounts[i];
 				// Per suit, counts whole fives and a leftover of three or four. Example: eight of
-				// one suit and five of another give count5 2 and count 1.
-				count5 += curCardCount / 0x05;
-				count += (curCardCount % 5) / 3;
+				// one suit and five of another give fiveCount 2 and threeCount 1.
+				fiveCount += curCardCount / 0x05;
+				threeCount += (curCardCount % 5) / 3;
 			}
 
-			return (count == 0x01) && (count5 == 0x02);
+			return (threeCount == 0x01) && (fiveCount == 0x02);
 		}
 
 		///<summary>取顺子</summary>
