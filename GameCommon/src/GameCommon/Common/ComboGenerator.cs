@@ -106,7 +106,7 @@ namespace GameCommon.Common
                 var cardMask = 0L;
                 // Walks from index 14 downward, taking five cards of the colour in descending
                 // order.
-                CollectFlushs(resultList, cardMask, jokerMask, colorIndex, 14, 0, false);
+                CollectFlushes(resultList, cardMask, jokerMask, colorIndex, 14, 0, false);
             }
             return resultList;
         }
@@ -273,21 +273,21 @@ namespace GameCommon.Common
                     //go reject joker
                     CollectNumbers(resultList, cardMask, jokerMask, requireNumberLength, requireNumberCount, currentNumberIndex, currentNumberCount, colorIndex + 1, currentNumberLength + i + 1);
                     //this number is enough ?
-                    var jc = jokerMask > 0xFF ? 2 : 1;
-                    var left = currentNumberLength + i + 1;
-                    if (left + jc < requireNumberLength)
+                    var jokerCount = jokerMask > 0xFF ? 2 : 1;
+                    var filledLength = currentNumberLength + i + 1;
+                    if (filledLength + jokerCount < requireNumberLength)
                         continue;
                     //has enough joker ?
                     for (int jm = jokerMask; jm != 0;)
                     {
                         var joker = (byte)(jm & 0xFF);
                         jm >>= 8;
-                        shift = requireNumberLength * 8 * currentNumberCount + left * 8;
+                        shift = requireNumberLength * 8 * currentNumberCount + filledLength * 8;
                         cardMask &= ~(0xFFL << shift);
                         cardMask |= (((long)joker) << shift);
 
                         //current number is enough
-                        if (left + 1 == requireNumberLength)
+                        if (filledLength + 1 == requireNumberLength)
                         {
                             if (currentNumberCount + 1 == requireNumberCount)
                             {
@@ -304,9 +304,9 @@ namespace GameCommon.Common
                             break;
                         }
                         //go reject card
-                        CollectNumbers(resultList, cardMask, jm, requireNumberLength, requireNumberCount, currentNumberIndex, currentNumberCount, colorIndex + 1, left + 1);
+                        CollectNumbers(resultList, cardMask, jm, requireNumberLength, requireNumberCount, currentNumberIndex, currentNumberCount, colorIndex + 1, filledLength + 1);
 
-                        left++;
+                        filledLength++;
                     }
                 }
             }
@@ -397,21 +397,21 @@ namespace GameCommon.Common
                         //go reject joker
                         CollectFullHouses(resultList, cardMask, jokerMask, currentNumberIndex, currentNumberCount, colorIndex + 1, currentNumberLength + i + 1);
                         //this number is enough ?
-                        var jc = jokerMask > 0xFF ? 2 : 1;
-                        var left = currentNumberLength + i + 1;
-                        if (left + jc < 3)
+                        var jokerCount = jokerMask > 0xFF ? 2 : 1;
+                        var filledLength = currentNumberLength + i + 1;
+                        if (filledLength + jokerCount < 3)
                             continue;
                         //has enough joker ?
                         for (int jm = jokerMask; jm != 0;)
                         {
                             var joker = (byte)(jm & 0xFF);
                             jm >>= 8;
-                            shift = left * 8;
+                            shift = filledLength * 8;
                             cardMask &= ~(0xFFL << shift);
                             cardMask |= (((long)joker) << shift);
 
                             //current number is enough
-                            if (left + 1 == 3)
+                            if (filledLength + 1 == 3)
                             {
                                 //collect pairs
                                 for (int pairNumberIndex = 2; pairNumberIndex < numberCount; ++pairNumberIndex)
@@ -425,10 +425,10 @@ namespace GameCommon.Common
                             else
                             {
                                 //go reject card
-                                CollectFullHouses(resultList, cardMask, jm, currentNumberIndex, currentNumberCount, colorIndex + 1, left + 1);
+                                CollectFullHouses(resultList, cardMask, jm, currentNumberIndex, currentNumberCount, colorIndex + 1, filledLength + 1);
                             }
 
-                            left++;
+                            filledLength++;
                         }
                     }
                 }
@@ -466,9 +466,9 @@ namespace GameCommon.Common
                         // plus the lowest joker byte.
                         if (jokerMask > 0 && i == 0)
                         {
-                            var left = currentNumberLength + i + 1;
+                            var filledLength = currentNumberLength + i + 1;
                             var joker = (byte)(jokerMask & 0xFF);
-                            shift = 24 + (left) * 8;
+                            shift = 24 + (filledLength) * 8;
                             cardMask &= ~(0xFFL << shift);
                             cardMask |= (((long)joker) << shift);
                             resultList.Add(cardMask);
@@ -482,7 +482,7 @@ namespace GameCommon.Common
         /// hasGap tracks whether a number has been skipped; a joker is placed only at
         /// currentNumberIndex while no gap has occurred on this path.
         /// </summary>
-        private static void CollectFlushs(List<long> resultList, long cardMask, int jokerMask, int currentColorIndex, int currentNumberIndex, int currentNumberLength, bool hasGap)
+        private static void CollectFlushes(List<long> resultList, long cardMask, int jokerMask, int currentColorIndex, int currentNumberIndex, int currentNumberLength, bool hasGap)
         {
             var cardCounts = cardSet.CardCounts;
             var numberCounts = cardSet.NumberCounts;
@@ -507,7 +507,7 @@ namespace GameCommon.Common
                 }
                 else if(currentNumberIndex > 1)
                 {
-                    CollectFlushs(resultList, cardMask, jokerMask, currentColorIndex, numberIndex - 1, currentNumberLength + 1, currentHasGap);
+                    CollectFlushes(resultList, cardMask, jokerMask, currentColorIndex, numberIndex - 1, currentNumberLength + 1, currentHasGap);
                 }
             }
 
@@ -526,7 +526,7 @@ namespace GameCommon.Common
                 }
                 else if (currentNumberIndex > 1)
                 {
-                    CollectFlushs(resultList, cardMask, jokerMask, currentColorIndex, currentNumberIndex - 1, currentNumberLength + 1, hasGap);
+                    CollectFlushes(resultList, cardMask, jokerMask, currentColorIndex, currentNumberIndex - 1, currentNumberLength + 1, hasGap);
                 }
             }
         }
