@@ -100,7 +100,7 @@ namespace GameCommon.Common
 					}
 					jokerMask |= (ushort)(card & 0xc0);
 					numberCounts[JokerNumber] += 1;
-					if ((card & 0x0f) == 0)
+					if ((card & 0x0f) == JokerNumber)
 					{
 						continue;
 					}
@@ -145,7 +145,7 @@ namespace GameCommon.Common
 					{
 						jokerMask &= (ushort)(jokerMask & 0xc0);
 					}
-					if ((card & 0x0f) == 0)
+					if ((card & 0x0f) == JokerNumber)
 					{
 						continue;
 					}
