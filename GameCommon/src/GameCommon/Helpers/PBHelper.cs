@@ -56,14 +56,14 @@ namespace GameCommon.Helpers
             var descriptorInfo = typeof(T).GetProperty("Descriptor", BindingFlags.Public | BindingFlags.Static);
             if (descriptorInfo == null)
                 return false;
-            var des = descriptorInfo.GetValue(null, null) as MessageDescriptor;
-            if (des == null)
+            var descriptor = descriptorInfo.GetValue(null, null) as MessageDescriptor;
+            if (descriptor == null)
                 return false;
-            var hash = GetHashCode(des.FullName);
+            var hash = GetHashCode(descriptor.FullName);
             BindInfo bindInfo = null;
             if (!bindInfoDict.TryGetValue(hash, out bindInfo))
             {
-                bindInfo = new BindInfo(des);
+                bindInfo = new BindInfo(descriptor);
                 bindInfoDict.Add(hash, bindInfo);
             }
             var listener = GetListener(bindInfo.listenerList, callback);
@@ -98,10 +98,10 @@ namespace GameCommon.Helpers
             var descriptorInfo = typeof(T).GetProperty("Descriptor", BindingFlags.Public | BindingFlags.Static);
             if (descriptorInfo == null)
                 return false;
-            var des = descriptorInfo.GetValue(null, null) as MessageDescriptor;
-            if (des == null)
+            var descriptor = descriptorInfo.GetValue(null, null) as MessageDescriptor;
+            if (descriptor == null)
                 return false;
-            var hash = GetHashCode(des.FullName);
+            var hash = GetHashCode(descriptor.FullName);
             BindInfo bindInfo = null;
             if (!bindInfoDict.TryGetValue(hash, out bindInfo))
                 return false;
@@ -307,9 +307,9 @@ namespace GameCommon.Helpers
             // reserved bytes directly in writer.Buffer.
             writer.Seek(size);
             var stream = new MemoryStream(writer.Buffer, pos, size);
-            var codeStream = new CodedOutputStream(stream);
-            message.WriteTo(codeStream);
-            codeStream.Flush();
+            var codedStream = new CodedOutputStream(stream);
+            message.WriteTo(codedStream);
+            codedStream.Flush();
         }
     }
 }
