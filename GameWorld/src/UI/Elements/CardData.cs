@@ -32,12 +32,12 @@ namespace GameWorld.UI.Elements
 
         public CardData(byte card)
         {
-            FileData(-1, card);
+            FillData(-1, card);
         }
 
-        public CardData(int indx, byte card)
+        public CardData(int index, byte card)
         {
-            FileData(indx, card);
+            FillData(index, card);
         }
 
         public static void SortByCombo(List<CardData> dataList)
@@ -97,9 +97,9 @@ namespace GameWorld.UI.Elements
             }
         }
 
-        private void FileData(int indx, byte card)
+        private void FillData(int index, byte card)
         {
-            cardIndex = indx;
+            cardIndex = index;
             baseCard = card;
         }
     }

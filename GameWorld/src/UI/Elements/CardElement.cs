@@ -145,8 +145,8 @@ namespace GameWorld.UI.Elements
             {
                 // Jokers pick one of two sprites from bits of the upper nibble; any value other
                 // than 4 falls to "002".
-                var numberSymbol = (byte)((card >> 4) & 12);
-                if (numberSymbol == 4)
+                var jokerColor = (byte)((card >> 4) & 12);
+                if (jokerColor == CardHelper.BlackJokerColor)
                     spriteName = "001";
                 else
                     spriteName = "002";

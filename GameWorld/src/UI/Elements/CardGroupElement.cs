@@ -50,9 +50,9 @@ namespace GameWorld.UI.Elements
 			{
 				// Each card click is forwarded with this group so listeners know which row it came
 				// from.
-				cards[i].ClickEventHandler = (obj) =>
+				cards[i].ClickEventHandler = (card) =>
 				{
-					CardClickEvent?.Invoke(this, obj);
+					CardClickEvent?.Invoke(this, card);
 				};
 			}
 		}
@@ -112,15 +112,15 @@ namespace GameWorld.UI.Elements
         /// <summary>
         /// 获取每张牌的值
         /// </summary>
-        public void GetMaskValue(int beginIndx, ref long value)
+        public void GetMaskValue(int beginIndex, ref long value)
         {
-            // Packs each card Index into 4-bit fields from the top; with beginIndx 3, the first
+            // Packs each card Index into 4-bit fields from the top; with beginIndex 3, the first
             // card goes to shift (12-3-0)*4 = 36. Index must fit in 4 bits or it spills into the
             // neighbour.
             for (int i = 0; i < CurDatas.Count; i++)
             {
                 var index =  CurDatas[i].Index;
-                value |= (long)index << ((12 - beginIndx - i) * 4);
+                value |= (long)index << ((12 - beginIndex - i) * 4);
             }
         }
 	}
