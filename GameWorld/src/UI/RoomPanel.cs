@@ -602,10 +602,10 @@ namespace GameWorld.UI
 			//检查手牌是否突然发生改变
 			if (state == RoomState.PutCard)
 			{
-				var changed = putCardElement.IsChange(message.CardData.Mask1, message.CardData.Mask2);
-				if (changed)
+				var sameHand = putCardElement.IsSameHand(message.CardData.Mask1, message.CardData.Mask2);
+				if (sameHand)
 				{
-					//牌有变化则过滤发牌动画
+					//牌没有变化则过滤发牌动画
 					return;
 				}
 			}

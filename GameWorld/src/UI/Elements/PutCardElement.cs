@@ -66,17 +66,17 @@ namespace GameWorld.UI.Elements
                 {
                     // Every active card is then selected or deselected to match the suggestion
                     // exactly, so any earlier manual selection is replaced.
-                    var move = isMove ? data.MoveNext() : data.GetCard();
+                    var suggestion = isMove ? data.MoveNext() : data.GetCard();
                     for (var i = 0; i < curActiveCards.Count; i++)
                     {
-                        var value1 = curActiveCards[i];
-                        if (move.Contains(value1.CurData.BaseCard))
+                        var card = curActiveCards[i];
+                        if (suggestion.Contains(card.CurData.BaseCard))
                         {
-                            AddSelectCard(value1);
+                            AddSelectCard(card);
                         }
                         else
                         {
-                            RemoveSelectCard(value1);
+                            RemoveSelectCard(card);
                         }
                     }
                 }
@@ -123,21 +123,20 @@ namespace GameWorld.UI.Elements
         }
 
         /// <summary>
-        /// Returns true when the masks equal the ones last filled, meaning the hand is the same,
-        /// despite the name.
+        /// Returns true when the masks equal the ones last filled, meaning the hand is the same.
         /// </summary>
-        public bool IsChange(long mask1, long mask2)
+        public bool IsSameHand(long mask1, long mask2)
         {
             if (lastMask1 == mask1 && lastMask2 == mask2)
                 return true;
             return false;
         }
 
-        public void FillData(PlayerCardData cardData, Canvas c)
+        public void FillData(PlayerCardData cardData, Canvas canvas)
         {
             lastMask1 = cardData.Mask1;
             lastMask2 = cardData.Mask2;
-            this.canvas = c;
+            this.canvas = canvas;
             // The two masks are expanded into 13 card bytes; each gets its position in that list
             // as its index before sorting.
             var cardList = CardHelper.ExtractCardList(cardData.Mask1, cardData.Mask2, 13);
@@ -211,15 +210,15 @@ namespace GameWorld.UI.Elements
             // get type values 1..n in order, so cardTypeBtns[n] matches the button for
             // ComboCardType n in Refresh.
             var typeButtons = btnRoot.GetComponentsInChildren<Button>();
-            var last = typeButtons[typeButtons.Length - 1];
-            last.onClick.AddListener(() => OnCardTypeButtonClicked(0));
-            cardTypeBtns.Add(last);
+            var button = typeButtons[typeButtons.Length - 1];
+            button.onClick.AddListener(() => OnCardTypeButtonClicked(0));
+            cardTypeBtns.Add(button);
             for (var i = 0; i < typeButtons.Length - 1; i++)
             {
-                last = typeButtons[i];
+                button = typeButtons[i];
                 var value = i + 1;
-                last.onClick.AddListener(() => OnCardTypeButtonClicked(value));
-                cardTypeBtns.Add(last);
+                button.onClick.AddListener(() => OnCardTypeButtonClicked(value));
+                cardTypeBtns.Add(button);
             }
 
             cards = cardRoot.GetComponentsInChildren<CardElement>();
@@ -324,7 +323,7 @@ namespace GameWorld.UI.Elements
 
             // Placing cards may leave exactly enough cards for the next open pile, in which case
             // they are placed automatically; that path calls this method again recursively.
-            var autoRet = AutoPutCard();
+            var autoPlaced = AutoPutCard();
 
             // The head pile is re-sorted against the middle pile once both are full, so its order
             // depends on the middle hand.
@@ -334,7 +333,7 @@ namespace GameWorld.UI.Elements
             }
 
             // When everything was auto-placed the hand is empty, so no refresh is needed.
-            if (autoRet) return;
+            if (autoPlaced) return;
 
             Refresh();
         }
@@ -462,7 +461,7 @@ namespace GameWorld.UI.Elements
             Vector3 p1, p2;
             RectTransformUtility.ScreenPointToWorldPointInRectangle(canvas.transform as RectTransform, downPoint, canvas.worldCamera, out p1);
             RectTransformUtility.ScreenPointToWorldPointInRectangle(canvas.transform as RectTransform, Input.mousePosition, canvas.worldCamera, out p2);
-            Test(new Rect(p1, p2 - p1));
+            MarkCardsInRect(new Rect(p1, p2 - p1));
         }
 
         public void OnUp(CardElement card)
@@ -495,23 +494,23 @@ namespace GameWorld.UI.Elements
             }
         }
 
-        private void Test(Rect rc)
+        private void MarkCardsInRect(Rect dragRect)
         {
             var count = curActiveCards.Count;
             for (var i = 0; i < count; i++)
             {
                 var item = curActiveCards[i];
-                var rt = GetWorldRect(item.CardRTF);
+                var cardRect = GetWorldRect(item.CardRTF);
                 // Each card's hit area is widened by the layout spacing, scaled to world units, so
                 // a drag across the gap between cards still hits the card on its left; the last
                 // card has no gap after it.
                 if (i != count - 1)
                 {
-                    rt.xMax += layoutGroup.spacing * item.CardRTF.lossyScale.x;
+                    cardRect.xMax += layoutGroup.spacing * item.CardRTF.lossyScale.x;
                 }
                 // The second argument allows rectangles with negative size, so drags made
                 // right-to-left or downward still match.
-                if (rt.Overlaps(rc, true))
+                if (cardRect.Overlaps(dragRect, true))
                 {
                     item.ChangeCardSelectShow(true);
                     item.cardSelectTag = true;
@@ -564,7 +563,7 @@ namespace GameWorld.UI.Elements
 
             // Each hand type's button is enabled only if the remaining cards still contain at
             // least one hand of that type.
-            GeneratorCardCache(list);
+            GenerateCardCache(list);
             var e = cardTypeDic.GetEnumerator();
             while (e.MoveNext())
             {
@@ -581,7 +580,7 @@ namespace GameWorld.UI.Elements
             }
         }
 
-        private void GeneratorCardCache(List<byte> list)
+        private void GenerateCardCache(List<byte> list)
         {
             // Covers every type from Pair through FiveOfKind; this assumes those enum values are
             // contiguous.
@@ -697,9 +696,9 @@ namespace GameWorld.UI.Elements
 
         private void AddSelectCard(byte baseCard)
         {
-            var c = GetCardElement(baseCard);
-            if (c == null) return;
-            AddSelectCard(c);
+            var card = GetCardElement(baseCard);
+            if (card == null) return;
+            AddSelectCard(card);
         }
 
         private void AddSelectCard(CardElement elem)
@@ -713,9 +712,9 @@ namespace GameWorld.UI.Elements
 
         private void RemoveSelectCard(byte baseCard)
         {
-            var c = GetCardElement(baseCard);
-            if (c == null) return;
-            RemoveSelectCard(c);
+            var card = GetCardElement(baseCard);
+            if (card == null) return;
+            RemoveSelectCard(card);
         }
 
         private void RemoveSelectCard(CardElement elem)
