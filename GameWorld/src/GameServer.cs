@@ -102,7 +102,7 @@ namespace GameWorld
                     this.RequestConnect();
                 };
                 messageBoxData.cancelName = "退出";
-                messageBoxData.cancelHanel = (element, arg2) =>
+                messageBoxData.cancelHandler = (element, arg2) =>
                 {
                     GameWorld.Instance.Quit();
                 };

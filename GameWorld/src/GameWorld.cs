@@ -240,7 +240,7 @@ namespace GameWorld
 
                     data.message="游戏版本过低，请下载最新的游戏客户端！";
                     data.cancelName="退出游戏";
-                    data.cancelHanel=delegate(MessageBoxElement element,object[] arg2)
+                    data.cancelHandler=delegate(MessageBoxElement element,object[] arg2)
                     {
                         Quit();
                     };
@@ -399,7 +399,7 @@ namespace GameWorld
                         GameServer.Instance.RequestEnterRoom(response.RoomId);
                     };
                     data.cancelName="取消";
-                    data.cancelHanel=(element,arg2)=>
+                    data.cancelHandler=(element,arg2)=>
                     {
                         element.HideMessage();
                         UIManager.Refresh("EnterRoomPanel");
@@ -780,7 +780,7 @@ namespace GameWorld
                     GameServer.Instance.RequestConnect();
                 };
                 data.cancelName="退出";
-                data.cancelHanel=delegate(MessageBoxElement element, object[] arg2)
+                data.cancelHandler=delegate(MessageBoxElement element, object[] arg2)
                 {
                     Quit();
                 }; 

@@ -305,7 +305,7 @@ namespace GameWorld.UI
                         GameWorld.Instance.Quit();
                     };
                 data.cancelName = "切换账号";
-                data.cancelHanel = (element, arg2) =>
+                data.cancelHandler = (element, arg2) =>
                     {
                         element.HideMessage();
                         GameServer.Instance.RequestLogout();
@@ -321,7 +321,7 @@ namespace GameWorld.UI
                     element.HideMessage();
                 };
                 data.cancelName = "切换账号";
-                data.cancelHanel = (element, arg2) =>
+                data.cancelHandler = (element, arg2) =>
                 {
                     element.HideMessage();
                     GameServer.Instance.RequestLogout();

@@ -158,7 +158,7 @@ namespace GameWorld.UI
         GameServer.Instance.RequestLeaveRoom();
       };
 			boxData.cancelName = "取消";
-			boxData.cancelHanel = (arg1, arg2) => {
+			boxData.cancelHandler = (arg1, arg2) => {
 				arg1.HideMessage();
 			};
 			GameWorld.Instance.ShowMessage(boxData);

@@ -109,11 +109,11 @@ namespace GameWorld.UI.Elements
 
 		public Action<MessageBoxElement, object[]> enterHandler;
 
-		public object[] entweArgs;
+		public object[] enterArgs;
 
 		public string cancelName;
 
-		public Action<MessageBoxElement, object[]> cancelHanel;
+		public Action<MessageBoxElement, object[]> cancelHandler;
 
 		public object[] cancelArgs;
 	}

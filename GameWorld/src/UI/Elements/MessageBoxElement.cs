@@ -111,11 +111,11 @@ namespace GameWorld.UI.Elements
         public void ShowMessage(MessageBoxData data)
         {
             ShowMessage(data.title, data.message, data.isLeftEnter, data.showCloseButton,
-                data.enterName, data.entweArgs, data.enterHandler,
-                data.cancelName, data.cancelArgs, data.cancelHanel);
+                data.enterName, data.enterArgs, data.enterHandler,
+                data.cancelName, data.cancelArgs, data.cancelHandler);
         }
 
-        public void ShowMessage(string title, string message, bool isLeftEnter, bool showCloseButton, string enterName, object[] enterArgs, System.Action<MessageBoxElement, object[]> enterHandler, string cancelName, object[] cancelArgs, System.Action<MessageBoxElement, object[]> cancelHanel)
+        public void ShowMessage(string title, string message, bool isLeftEnter, bool showCloseButton, string enterName, object[] enterArgs, System.Action<MessageBoxElement, object[]> enterHandler, string cancelName, object[] cancelArgs, System.Action<MessageBoxElement, object[]> cancelHandler)
         {
             if(this.title != null)
             {
@@ -144,7 +144,7 @@ namespace GameWorld.UI.Elements
             this.enterEventArgs = enterArgs;
             this.enterButtonClickHandler = enterHandler;
             this.cancelEventArgs = cancelArgs;
-            this.cancelButtonClickHandler = cancelHanel;
+            this.cancelButtonClickHandler = cancelHandler;
             close?.SetActive(showCloseButton);
             root?.gameObject.SetActive(true);
             var anis = root.GetComponentsInChildren<DG.Tweening.Core.ABSAnimationComponent>();
