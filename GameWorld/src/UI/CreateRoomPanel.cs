@@ -4,6 +4,7 @@ using System;
 using UISystem;
 using UnityEngine;
 using UnityEngine.UI;
+using GameWorld.Utilities;
 
 namespace GameWorld.UI
 {
@@ -162,7 +163,7 @@ namespace GameWorld.UI
 
         public void HidePanel()
         {
-            GameWorld.audioManager.PlayAudio(6, true);
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
             Hide();
         }
 
@@ -231,7 +232,7 @@ namespace GameWorld.UI
         protected override void OnRequestShow()
         {
             base.OnRequestShow();
-            GameWorld.audioManager.PlayAudio(7, true);
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.HOUSE_CARD, true);
         }
 
         protected override void OnShowing()

@@ -209,7 +209,7 @@ namespace GameWorld.UI
         public void ShowShare()
         {
             //播放音效
-            GameWorld.audioManager.PlayAudio(6, true);
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
             ShowAnimation(shareGo);
         }
 
@@ -219,7 +219,7 @@ namespace GameWorld.UI
         public void HideShare()
         {
             //播放音效
-            GameWorld.audioManager.PlayAudio(6, true);
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
             HideAnimation(shareGo);
         }
 
@@ -229,7 +229,7 @@ namespace GameWorld.UI
         public void ShowHelp()
         {
             //播放音效
-            GameWorld.audioManager.PlayAudio(6, true);
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
             ShowAnimation(helpGo);
         }
 
@@ -239,7 +239,7 @@ namespace GameWorld.UI
         public void HideHelp()
         {
             //播放音效
-            GameWorld.audioManager.PlayAudio(6, true);
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
             HideAnimation(helpGo);
         }
 
@@ -249,7 +249,7 @@ namespace GameWorld.UI
         public void HideNotice()
         {
             //播放音效
-            GameWorld.audioManager.PlayAudio(6, true);
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
             HideAnimation(noticeGo);
         }
 
@@ -290,7 +290,7 @@ namespace GameWorld.UI
         public void ReturnLogin()
         {
             //播放音效
-            GameWorld.audioManager.PlayAudio(6, true);
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
             MessageBoxData data = new MessageBoxData();
             // Outside test state the confirm button quits the app; in test state it only closes
             // the box. Cancel logs out in both.

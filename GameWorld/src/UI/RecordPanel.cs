@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UISystem;
 using UnityEngine;
 using UnityEngine.UI;
+using GameWorld.Utilities;
 
 namespace GameWorld.UI
 {
@@ -54,12 +55,12 @@ namespace GameWorld.UI
         protected override void OnRequestHide()
         {
             base.OnRequestHide();
-            GameWorld.audioManager.PlayAudio(6, true);
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
         }
         protected override void OnRequestShow()
         {
             base.OnRequestShow();
-            GameWorld.audioManager.PlayAudio(6, true);
+            GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
         }
     }
     public sealed class RecordItem : MonoBehaviour

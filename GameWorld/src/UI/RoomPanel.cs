@@ -137,7 +137,7 @@ namespace GameWorld.UI
 
 		public void OnExitButtonClicked()
 		{
-      GameWorld.audioManager.PlayAudio(6, true);
+      GameWorld.audioManager.PlayAudio((int)PlayerCommand.FLIPPAI, true);
 
 			// The same leave request is sent in every state. Before the first deal and after the
 			// game it is a plain exit. In the middle of a game it becomes a request for a joint
