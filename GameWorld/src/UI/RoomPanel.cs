@@ -34,7 +34,7 @@ namespace GameWorld.UI
 			End
 		}
 
-		#region fileds
+		#region fields
 		[SerializeField]
 		private Texture2D defaultIcon = null;
 		[SerializeField]
@@ -153,13 +153,13 @@ namespace GameWorld.UI
 				boxData.message = "您在申请协商退出，如果超过半数玩家同意，游戏将结束。";
         boxData.enterName = "协商离开";
 			}
-      boxData.enterHandler = (arg1, arg2) => {
-        arg1.HideMessage();
+      boxData.enterHandler = (element, arg2) => {
+        element.HideMessage();
         GameServer.Instance.RequestLeaveRoom();
       };
 			boxData.cancelName = "取消";
-			boxData.cancelHandler = (arg1, arg2) => {
-				arg1.HideMessage();
+			boxData.cancelHandler = (element, arg2) => {
+				element.HideMessage();
 			};
 			GameWorld.Instance.ShowMessage(boxData);
 		}
@@ -177,19 +177,19 @@ namespace GameWorld.UI
 		{
       if (roomData == null)
         return;
-			string PeopleCount = string.Empty;
+			string peopleCount = string.Empty;
 			// Any count other than 2 or 3 is labelled as four players.
 			if (roomData.PeopleCount == 2)
 			{
-				PeopleCount = "二";
+				peopleCount = "二";
 			}
 			else if(roomData.PeopleCount == 3)
 			{
-				PeopleCount = "三";
+				peopleCount = "三";
 			}
 			else
 			{
-				PeopleCount = "四";
+				peopleCount = "四";
 			}
 			StringBuilder sb = new StringBuilder();
 			sb.AppendFormat("房号【{0}】 ", roomData.RoomID);
@@ -227,7 +227,7 @@ namespace GameWorld.UI
 
 			Dictionary<string,string> argMap = new Dictionary<string, string>();
 			argMap.Add("url",App.GetAppArg("HomeUrl"));
-			argMap.Add("title",string.Format("江南十三水【{0}人场】", PeopleCount));
+			argMap.Add("title",string.Format("江南十三水【{0}人场】", peopleCount));
 			argMap.Add("desc",sb.ToString());
 			
 			bool result = PlatformSDKManager.Command("inviteFriends", argMap, null);
@@ -681,37 +681,37 @@ namespace GameWorld.UI
 			}
 		}
 
-		private void ParserCard(PlayerInfoElement elem, PlayerCardData data, long clearingInfo)
+		private void ParseCard(PlayerInfoElement elem, PlayerCardData data, long clearingInfo)
 		{
 			ClearingInfo clrInfo = ClearingInfo.Form(clearingInfo, roomData.PeopleCount);
 			Debug.Log(clrInfo.allGrandSlam);
 			List<byte> cardList = CardHelper.ExtractCardList(data.Mask1, data.Mask2);
 			elem.ShowEqual(clrInfo.grandSlamDict, clrInfo.allGrandSlam);
-			EqualResultElement temp = elem.ResultElement;
+			EqualResultElement result = elem.ResultElement;
 			if (clrInfo.fullType == FullCardType.Unknown)
 			{
-				temp.ShowElement();
+				result.ShowElement();
 				// The 13 extracted cards are split as head 0..2 (3 cards), middle 3..7 (5 cards)
 				// and foot 8..12 (5 cards). A list shorter than 13 makes GetRange throw.
 				List<byte> headCards = cardList.GetRange(0, 3);
-				EqualResultItemElement item = temp.HeadItem;
+				EqualResultItemElement item = result.HeadItem;
 				item.FillData(headCards, clrInfo.headType, clrInfo.headWeight, elem.PlayerInfo.Male);
 				headEqualList.Add(item);
 
 				List<byte> midCards = cardList.GetRange(3, 5);
-				item = temp.MidItem;
+				item = result.MidItem;
 				item.FillData(midCards, clrInfo.middleType, clrInfo.middleWeight, elem.PlayerInfo.Male);
 				midEqualList.Add(item);
 
 				List<byte> footCards = cardList.GetRange(8, 5);
-				item = temp.LastItem;
+				item = result.LastItem;
 				item.FillData(footCards, clrInfo.footType, clrInfo.footWeight, elem.PlayerInfo.Male);
 				lastEqualList.Add(item);
 			}
 			else
 			{
-				temp.ShowSpecialElement(clrInfo.fullType, cardList, elem.PlayerInfo.Male);
-				specialEqualList.Add(temp);
+				result.ShowSpecialElement(clrInfo.fullType, cardList, elem.PlayerInfo.Male);
+				specialEqualList.Add(result);
 			}
 		}
 
@@ -736,7 +736,7 @@ namespace GameWorld.UI
 			state = RoomState.Compare;
 
 			endRoundMessage = message;
-			// The four reveal lists are rebuilt from scratch for each round. ParserCard appends to
+			// The four reveal lists are rebuilt from scratch for each round. ParseCard appends to
 			// them, so stale items would otherwise be shown again.
 			headEqualList.Clear();
 			midEqualList.Clear();
@@ -748,7 +748,7 @@ namespace GameWorld.UI
 			{
 				PlayerInfoElement elem = GetSeatElement(iter.Current.Key);
 				elem.UpdateRoundSource(message.RoundScores[iter.Current.Key]);
-				ParserCard(elem, iter.Current.Value, message.ClearingInfos[iter.Current.Key]);
+				ParseCard(elem, iter.Current.Value, message.ClearingInfos[iter.Current.Key]);
 			}
 
 			// Ascending weight makes each row reveal from the weakest hand to the strongest.
@@ -940,7 +940,7 @@ namespace GameWorld.UI
 				}
 			}
 
-			int realyIndex = message.Index + 1;
+			int roundNumber = message.Index + 1;
 			List<RoomPlayerInfo> players = new List<RoomPlayerInfo>();
 			for (int i = 0; i < tempSeatList.Count; i++)
 			{
@@ -949,17 +949,17 @@ namespace GameWorld.UI
 			summaryElement.InitPlayers(seatList);
 			// Once the one-based round number reaches RoundCount the game is over. The final
 			// report opens only from the summary's callback, so it follows the round summary.
-			if (realyIndex >= roomData.RoundCount)
+			if (roundNumber >= roomData.RoundCount)
 			{
 				state = RoomState.End;
 				summaryReportElement.InitPlayers(seatList);
-				summaryElement.FillData(realyIndex, message.RoundScores, (() => {
+				summaryElement.FillData(roundNumber, message.RoundScores, (() => {
 					summaryReportElement.FillData(roomData.RoomID, message.TotalScores, message.RoundTime, false);
 				}));
 			}
 			else
 			{
-				summaryElement.FillData(realyIndex, message.RoundScores, null);
+				summaryElement.FillData(roundNumber, message.RoundScores, null);
 			}
 
 			for (int i = 0; i < seatList.Count; i++)
@@ -1010,17 +1010,17 @@ namespace GameWorld.UI
 		{			
 			for (int i = 0; i < seatList.Count; i++)
 			{
-				PlayerInfoElement temp = seatList[i];
-				if (!temp.ActiveSelf)
+				PlayerInfoElement seat = seatList[i];
+				if (!seat.ActiveSelf)
 				{
 					continue;
 				}
 
-				if (temp.PlayerInfo == null || temp.PlayerInfo.PlayerId != id)
+				if (seat.PlayerInfo == null || seat.PlayerInfo.PlayerId != id)
 				{
 					continue;
 				}
-				return temp;
+				return seat;
 			}
 
 			return null;
@@ -1030,16 +1030,16 @@ namespace GameWorld.UI
 		{
 			for (int i = 0; i < seatList.Count; i++)
 			{
-				PlayerInfoElement temp = seatList[i];
-				if (temp.PlayerInfo == null)
+				PlayerInfoElement seat = seatList[i];
+				if (seat.PlayerInfo == null)
 				{
 					continue;
 				}
-				if (temp.PlayerInfo.SeatId != id)
+				if (seat.PlayerInfo.SeatId != id)
 				{
 					continue;
 				}
-				return temp;
+				return seat;
 			}
 
 			return null;
@@ -1109,7 +1109,7 @@ namespace GameWorld.UI
 			}
 			PlayerInfoElement elem = GetSeatElement(response.PlayerId);
 			string subMsg = string.Format("玩家【{0}】 申请解散房间，请问是否同意？\r\n（超过5分钟未做选择，则默认同意）\r\n", elem.PlayerInfo.Nick);
-			bool hasLocaled = false;
+			bool localWaiting = false;
 			string stateMsg = string.Empty;
 			var iter = response.States.GetEnumerator();
 			while (iter.MoveNext())
@@ -1119,7 +1119,7 @@ namespace GameWorld.UI
 				{
 					// The local player's buttons stay enabled only while their own answer is still
 					// Waitting.
-					hasLocaled = iter.Current.Value == DismissRoomState.Waitting;
+					localWaiting = iter.Current.Value == DismissRoomState.Waitting;
 				}
 				switch (iter.Current.Value)
 				{
@@ -1138,7 +1138,7 @@ namespace GameWorld.UI
 				// as a reply is sent successfully.
 				if (!msgElement.Active)
 				{
-					msgElement.FillData(subMsg, stateMsg, response.ExpirationTime, true, (obj) =>
+					msgElement.FillData(subMsg, stateMsg, response.ExpirationTime, true, (box) =>
 					{
 						DismissRoomConfirm agreeMsg = new DismissRoomConfirm()
 						{
@@ -1146,9 +1146,9 @@ namespace GameWorld.UI
 						};
 						if (GameServer.Instance.RequestSend<DismissRoomConfirm>(agreeMsg))
 						{
-							obj.ChangeBtnInteractable(false);
+							box.ChangeBtnInteractable(false);
 						}
-					}, (obj) =>
+					}, (box) =>
 					{
 						DismissRoomConfirm cancelMsg = new DismissRoomConfirm()
 						{
@@ -1156,14 +1156,14 @@ namespace GameWorld.UI
 						};
 						if (GameServer.Instance.RequestSend<DismissRoomConfirm>(cancelMsg))
 						{
-							obj.ChangeBtnInteractable(false);
+							box.ChangeBtnInteractable(false);
 						}
 					});
 				}
 				else
 				{
 					msgElement.UpdateSubMessage(stateMsg);
-					msgElement.ChangeBtnInteractable(hasLocaled);
+					msgElement.ChangeBtnInteractable(localWaiting);
 				}
 			}
 		}
@@ -1228,7 +1228,7 @@ namespace GameWorld.UI
 			}
 			// Dragging more than 50 pixels upward while recording cancels the clip instead of
 			// sending it. This threshold matches the sliding minimum set in OnPrepared.
-			if (((Vector2)(inputDatas[0].Current - inputDatas[0].Start)).y > 50)
+			if ((inputDatas[0].Current - inputDatas[0].Start).y > 50)
 			{
 				recordingVoice = false;
 				voice.Cancel();
@@ -1236,9 +1236,9 @@ namespace GameWorld.UI
 			}
 		}
 
-		private void OnVoiceCompleted(string context, string length, string url, string t)
+		private void OnVoiceCompleted(string context, string length, string url, string custom)
 		{
-			Debug.LogFormat("OnVoiceCompleted: {0} {1} {2} {3}", context, length, url, t);
+			Debug.LogFormat("OnVoiceCompleted: {0} {1} {2} {3}", context, length, url, custom);
 			ChatContentRequest chatContent = new ChatContentRequest();
 			// This builds the "#length#url" form that OnChatMessage parses when voice chat
 			// arrives.
