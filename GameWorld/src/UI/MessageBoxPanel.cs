@@ -55,7 +55,7 @@ namespace GameWorld.UI
                 // ignored while a delay is pending or the indicator is up.
                 if (waitCoroutine == null && !waittingRoot.gameObject.activeSelf)
                 {
-                    waitCoroutine = StartCoroutine(ShowWaitting());
+                    waitCoroutine = StartCoroutine(ShowWaiting());
                 }
             }
             else if(type == "stopwait")
@@ -87,7 +87,7 @@ namespace GameWorld.UI
             }
         }
 
-        private IEnumerator ShowWaitting()
+        private IEnumerator ShowWaiting()
         {
             yield return new WaitForSeconds(0.2f);
 

@@ -22,16 +22,16 @@ namespace GameWorld.UI
         {
             base.OnRefreshing();
             // A null or non-response requestData yields an empty list, so every row is hidden.
-            List<RecordInfo> temp = new List<RecordInfo>((requestData as TakeRecordResponse)?.Records ?? new Google.Protobuf.Collections.RepeatedField<RecordInfo>());
+            List<RecordInfo> records = new List<RecordInfo>((requestData as TakeRecordResponse)?.Records ?? new Google.Protobuf.Collections.RepeatedField<RecordInfo>());
             // Newest first: Time is compared in reverse. Records beyond items.Length are not
             // shown.
-            temp.Sort((RecordInfo a, RecordInfo b) => b.Time.CompareTo(a.Time));
+            records.Sort((RecordInfo a, RecordInfo b) => b.Time.CompareTo(a.Time));
             for (int i = 0; i < items.Length; i++)
             {
 
-                if (i < temp.Count)
+                if (i < records.Count)
                 {
-                    items[i].ShowElement(temp[i]);
+                    items[i].ShowElement(records[i]);
                 }
                 else
                 {

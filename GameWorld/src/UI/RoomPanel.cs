@@ -627,7 +627,7 @@ namespace GameWorld.UI
 			for (int i = 0; i < seatList.Count; i++)
 			{
 				PlayerInfoElement elem = seatList[i];
-				elem.SendCar(null);
+				elem.SendCard(null);
         // Every seat in seatList must hold a player whose id is a key in scores, otherwise the
         // indexer throws.
         elem.UpdateSource(scores[elem.PlayerInfo.PlayerId]);

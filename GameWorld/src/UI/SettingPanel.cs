@@ -37,15 +37,15 @@ namespace GameWorld.UI
             closeVolumeSlider?.onValueChanged.AddListener((value) =>
             {
                 // The close slider is treated as 0 for sound on and 1 for sound off.
-                int v = (int)value;
-                GameWorld.audioManager.OpenAudio = v;
-                if (v == 0)
+                int openAudio = (int)value;
+                GameWorld.audioManager.OpenAudio = openAudio;
+                if (openAudio == 0)
                 {
-                    float av = GameWorld.audioManager.AudioVolume;
+                    float savedVolume = GameWorld.audioManager.AudioVolume;
 
                     // Turning sound back on restores the saved volume, but a stored volume of 0.1
                     // or less becomes 0.5 so it is audible.
-                    audioSlider.value = av <= 0.1f ? 0.5f : av;
+                    audioSlider.value = savedVolume <= 0.1f ? 0.5f : savedVolume;
                     audioSlider.interactable = true;
                 }
                 else

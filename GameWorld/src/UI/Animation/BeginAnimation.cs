@@ -32,18 +32,18 @@ namespace GameWorld.UI.Animation
 		
 		private DG.Tweening.Core.ABSAnimationComponent beginNodeTween;
 		
-		private DG.Tweening.Core.ABSAnimationComponent boomTweenl;
+		private DG.Tweening.Core.ABSAnimationComponent boomTween;
 		
 		private DG.Tweening.Core.ABSAnimationComponent ringTween;
 
-        private Action OnComplete;
+        private Action completeCallback;
 
         /// <summary>
         /// 播放动画
         /// </summary>
         public void Play(Action completeHandler)
         {
-            OnComplete = completeHandler;
+            completeCallback = completeHandler;
             PlayGunAnimation();
             // Activated after the tweens restart, so they begin from their start state when shown.
             this.gameObject.SetActive(true);
@@ -67,7 +67,7 @@ namespace GameWorld.UI.Animation
             boom.SetActive(false);
             leftGun.SetActive(false);
             rightGun.SetActive(false);
-            PlayStarAnimation();
+            PlayBeginAnimation();
         }
 
         private void Awake()
@@ -77,14 +77,14 @@ namespace GameWorld.UI.Animation
             // will be cut short.
             leftGunTween.onComplete.AddListener(OnGunTweenComplete);
             rightGunTween = rightGun.GetComponent<DG.Tweening.Core.ABSAnimationComponent>();
-            boomTweenl = boom.GetComponent<DG.Tweening.Core.ABSAnimationComponent>();
-            boomTweenl.onComplete.AddListener(OnBoomTweenComplete);
+            boomTween = boom.GetComponent<DG.Tweening.Core.ABSAnimationComponent>();
+            boomTween.onComplete.AddListener(OnBoomTweenComplete);
             beginNodeTween = beginNode.GetComponent<DG.Tweening.Core.ABSAnimationComponent>();
-            // The callback runs after the begin node hides; OnComplete is replaced on every Play.
+            // The callback runs after the begin node hides; completeCallback is replaced on every Play.
             beginNodeTween.onComplete.AddListener(() => 
             {
                 beginNode.SetActive(false);
-                OnComplete?.Invoke();
+                completeCallback?.Invoke();
             });
             ringTween = ring.GetComponent<DG.Tweening.Core.ABSAnimationComponent>();
         }
@@ -111,11 +111,11 @@ namespace GameWorld.UI.Animation
 
         private void PlayBoomTween()
         {
-            boomTweenl.tween.Restart(true);
+            boomTween.tween.Restart(true);
             boom.SetActive(true);
         }
 
-        private void PlayStarAnimation()
+        private void PlayBeginAnimation()
         {
             beginNodeTween.tween.Restart(true);
             beginNode.SetActive(true);

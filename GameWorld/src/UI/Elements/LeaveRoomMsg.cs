@@ -70,10 +70,10 @@ namespace GameWorld.UI.Elements
 			subMessage.text = msg;
 		}
 
-		public void ChangeBtnInteractable(bool bol)
+		public void ChangeBtnInteractable(bool interactable)
 		{
-			agreeBtn.interactable = bol;
-			rejectBtn.interactable = bol;
+			agreeBtn.interactable = interactable;
+			rejectBtn.interactable = interactable;
 		}
 
 		public void HideElement()

@@ -14,7 +14,7 @@ namespace GameWorld.UI.Elements
         /// <summary>
         /// A static cache shared by every head element and kept across scenes.
         /// </summary>
-        public static Dictionary<string, Texture> imageStones = new Dictionary<string, Texture>();
+        public static Dictionary<string, Texture> imageCache = new Dictionary<string, Texture>();
         public Action<PlayerHeadElement> onHeadClickHandler;
 
         [SerializeField]

@@ -92,7 +92,7 @@ namespace GameWorld.UI.Elements
         /// <summary>
         /// 发牌动画
         /// </summary>
-        public void SendCar(System.Action callBack)
+        public void SendCard(System.Action callBack)
         {
             // The callback is kept in a field and run by SendCardAnim; a second call before the
             // animation ends replaces it, so only the latest callback runs, once per running
@@ -141,12 +141,12 @@ namespace GameWorld.UI.Elements
             readyTag.SetActive(value);
         }
 
-        public void ShowEqual(Dictionary<int, bool> dic, bool bol)
+        public void ShowEqual(Dictionary<int, bool> grandSlamDict, bool allGrandSlam)
         {
             // The dictionary is stored by reference, not copied, so later changes by the caller
             // show up here.
-            GrandSlamDict = dic;
-            AllGrandSlam = bol;
+            GrandSlamDict = grandSlamDict;
+            AllGrandSlam = allGrandSlam;
 
             ChangeActive(cardList, false);
             ChangeActive(readyCard, false);
@@ -195,9 +195,9 @@ namespace GameWorld.UI.Elements
             // The text size is rebuilt right away so sizeDelta already fits the new content. The
             // bubble is then 60 wider, so text 200 wide gives a bubble 260 wide.
             LayoutRebuilder.ForceRebuildLayoutImmediate(wordText.rectTransform);
-            Vector2 sizeData = wordText.rectTransform.sizeDelta;
-            sizeData.x += 60;
-            wordImage.rectTransform.sizeDelta = sizeData;//修改气泡宽度
+            Vector2 bubbleSize = wordText.rectTransform.sizeDelta;
+            bubbleSize.x += 60;
+            wordImage.rectTransform.sizeDelta = bubbleSize;//修改气泡宽度
 
             wordCoroutine = App.StartCoroutine(WaitWord(time));
         }

@@ -68,12 +68,12 @@ namespace GameWorld.UI.Elements
             initPlayer = true;
         }
 
-        public void FillData(int idx, MapField<long, int> roundScoreDict, System.Action clickHandle = null)
+        public void FillData(int round, MapField<long, int> roundScoreDict, System.Action clickHandle = null)
         {
             // Passing no handler clears the one from an earlier round, so the default ready
             // request comes back.
             overrideClickHandler = clickHandle;
-            roundText.text = idx.ToString();
+            roundText.text = round.ToString();
             foreach (var kv in roundScoreDict)
             {
                 PlayerHeadElement player = GetPlayer(kv.Key);
@@ -85,21 +85,21 @@ namespace GameWorld.UI.Elements
                 //播放音效
                 if (GameWorld.Instance.IsLocalPlayer(kv.Key))
                 {
-                    int source = kv.Value;
+                    int score = kv.Value;
                     // A score of zero counts as a win, so it shows the win title but plays sound 5
                     // instead of 2.
                     bool isWin = kv.Value >= 0;
                     //2赢 3输，得分为0时为5
-                    int auindex = 0;
+                    int audioIndex = 0;
                     if (isWin)
                     {
-                        auindex = source == 0 ? 5 : 2;
+                        audioIndex = score == 0 ? 5 : 2;
                     }
                     else
                     {
-                        auindex = 3;
+                        audioIndex = 3;
                     }
-                    GameWorld.audioManager.PlayAudio(auindex, true);
+                    GameWorld.audioManager.PlayAudio(audioIndex, true);
                     //胜利失败文字显示
                     winTitle.SetActive(isWin);
                     lostTitle.SetActive(!isWin);
