@@ -62,26 +62,26 @@ namespace GameWorld.UI
 
         public void OnEnterButtonClicked()
         {
-            int gameModel = GameWorld.gameModeMask;
+            int modeMask = GameWorld.gameModeMask;
 
-            int aasave = isAA ? 1 : 0;
-            PlayerPrefs.SetInt("Room_AA", aasave);
+            int aaOn = isAA ? 1 : 0;
+            PlayerPrefs.SetInt("Room_AA", aaOn);
 
             // A rule is sent and saved as on only when the current mode mask allows it, so a
             // hidden toggle never leaks into the request.
-            int headextoggeIsOn = headExToggle.isOn && (gameModel & 1) > 0 ? 1 : 0;
-            PlayerPrefs.SetInt("Room_HeadEx", headextoggeIsOn);
-            int specialtoggleIsOn = specialToggle.isOn && (gameModel & 2) > 0 ? 1 : 0;
-            PlayerPrefs.SetInt("Room_Special", specialtoggleIsOn);
-            int jokertoggleIsOn = jokerToggle.isOn && (gameModel & 4) > 0 ? 1 : 0;
-            PlayerPrefs.SetInt("Room_Joker", jokertoggleIsOn);
-            int fivecolortoggleIsOn = fiveColorToggle.isOn && (gameModel & 8) > 0 ? 1 : 0;
-            PlayerPrefs.SetInt("Room_FiveColor", fivecolortoggleIsOn);
+            int headExOn = headExToggle.isOn && (modeMask & 1) > 0 ? 1 : 0;
+            PlayerPrefs.SetInt("Room_HeadEx", headExOn);
+            int specialOn = specialToggle.isOn && (modeMask & 2) > 0 ? 1 : 0;
+            PlayerPrefs.SetInt("Room_Special", specialOn);
+            int jokerOn = jokerToggle.isOn && (modeMask & 4) > 0 ? 1 : 0;
+            PlayerPrefs.SetInt("Room_Joker", jokerOn);
+            int fiveColorOn = fiveColorToggle.isOn && (modeMask & 8) > 0 ? 1 : 0;
+            PlayerPrefs.SetInt("Room_FiveColor", fiveColorOn);
 
             // Bit layout: bits 0-3 seat count, 4-7 round count, 8 AA, 9 special, 10 head-ex, 11
             // joker, 12 five-color. Seats and rounds must stay below 16 or they spill into the
             // next field. Example: 4 seats, 2 rounds, AA only gives 4 | 32 | 256 = 292.
-            var gameParam = playerCount | count << 4 | aasave << 8 | specialtoggleIsOn << 9 | headextoggeIsOn << 10 | jokertoggleIsOn << 11 | fivecolortoggleIsOn << 12;
+            var gameParam = playerCount | count << 4 | aaOn << 8 | specialOn << 9 | headExOn << 10 | jokerOn << 11 | fiveColorOn << 12;
 
             if (hasHorseToggle.isOn)
             {
@@ -134,10 +134,10 @@ namespace GameWorld.UI
             toggle.targetGraphic.color = Color.white;
             for (int i = 0; i < horseToggles.Length; i++)
             {
-                Toggle t = horseToggles[i];
-                if (t != toggle)
+                Toggle other = horseToggles[i];
+                if (other != toggle)
                 {
-                    t.targetGraphic.color = new Color(1f, 1f, 1f, 0.5f);
+                    other.targetGraphic.color = new Color(1f, 1f, 1f, 0.5f);
                 }
             }
         }
@@ -170,23 +170,23 @@ namespace GameWorld.UI
         protected override bool OnPrepared()
         {
             base.OnPrepared();
-            int gameModel = GameWorld.gameModeMask;
+            int modeMask = GameWorld.gameModeMask;
             // AA
-            int aaSaveplayer = PlayerPrefs.GetInt("Room_AA", 1);
-            int specialtoken = PlayerPrefs.GetInt("Room_Special", 0);
-            int headextoken = PlayerPrefs.GetInt("Room_HeadEx", 0);
-            int jokertoken = PlayerPrefs.GetInt("Room_Joker", 0);
-            int fivecolortoken = PlayerPrefs.GetInt("Room_FiveColor", 0);
+            int savedAA = PlayerPrefs.GetInt("Room_AA", 1);
+            int savedSpecial = PlayerPrefs.GetInt("Room_Special", 0);
+            int savedHeadEx = PlayerPrefs.GetInt("Room_HeadEx", 0);
+            int savedJoker = PlayerPrefs.GetInt("Room_Joker", 0);
+            int savedFiveColor = PlayerPrefs.GetInt("Room_FiveColor", 0);
 
-            aaToggle.isOn = aaSaveplayer == 1;
+            aaToggle.isOn = savedAA == 1;
             // The AA listener is added only below, so the saved choice is copied to isAA here.
             isAA = aaToggle.isOn;
 
             // 玩法
-            headExToggle.isOn = headextoken != 0 && (gameModel & 1) != 0; 
-            specialToggle.isOn = specialtoken != 0 && (gameModel & 2) != 0;
-            jokerToggle.isOn = jokertoken != 0 && (gameModel & 4) != 0;
-            fiveColorToggle.isOn = fivecolortoken != 0 && (gameModel & 8) != 0;
+            headExToggle.isOn = savedHeadEx != 0 && (modeMask & 1) != 0; 
+            specialToggle.isOn = savedSpecial != 0 && (modeMask & 2) != 0;
+            jokerToggle.isOn = savedJoker != 0 && (modeMask & 4) != 0;
+            fiveColorToggle.isOn = savedFiveColor != 0 && (modeMask & 8) != 0;
 
             // 扎码
             int horseSave = PlayerPrefs.GetInt("Room_Horse", -1);
@@ -238,19 +238,19 @@ namespace GameWorld.UI
         protected override void OnShowing()
         {
             base.OnShowing();
-            int gameModel = GameWorld.gameModeMask;
+            int modeMask = GameWorld.gameModeMask;
             // Re-enables the joker-dependent toggles only when joker is unavailable in this mode;
             // otherwise their interactable state is left as it was.
-            if ((gameModel & 4) == 0)
+            if ((modeMask & 4) == 0)
             {
                 headExToggle.interactable = true;
                 specialToggle.interactable = true;
                 fiveColorToggle.interactable = true;
             }
-            headExToggle.gameObject.SetActive((gameModel & 1) != 0);
-            specialToggle.gameObject.SetActive((gameModel & 2) != 0);
-            jokerToggle.gameObject.SetActive((gameModel & 4) != 0);
-            fiveColorToggle.gameObject.SetActive((gameModel & 8) != 0);
+            headExToggle.gameObject.SetActive((modeMask & 1) != 0);
+            specialToggle.gameObject.SetActive((modeMask & 2) != 0);
+            jokerToggle.gameObject.SetActive((modeMask & 4) != 0);
+            fiveColorToggle.gameObject.SetActive((modeMask & 8) != 0);
         }
     }
 }
