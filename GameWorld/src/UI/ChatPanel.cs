@@ -20,7 +20,7 @@ namespace GameWorld.UI
         private Text messageText = null;
         #endregion
 
-        #region override funtions
+        #region override functions
         public void HidePanel()
         {
             Hide();

@@ -71,7 +71,7 @@ namespace GameWorld.UI
         private bool isFirstNotice = true;
         #endregion
 
-        #region override funtions
+        #region override functions
         protected override bool OnPrepared()
         {
             // Sharing needs the platform SDK, so the button is shown only when a channel is set.

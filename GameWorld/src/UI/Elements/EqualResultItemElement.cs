@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UISystem;
 using System.Collections.Generic;
 using GameCommon.Common;
-using DoTween = UnityEngine.Component;
 using DG.Tweening;
 using GameWorld.Utilities;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DoTween = UnityEngine.Component;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
