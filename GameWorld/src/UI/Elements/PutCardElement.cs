@@ -458,10 +458,10 @@ namespace GameWorld.UI.Elements
         {
             // The drag rectangle is built from the press point and the current pointer, both
             // converted to canvas world space; width or height may be negative.
-            Vector3 p1, p2;
-            RectTransformUtility.ScreenPointToWorldPointInRectangle(canvas.transform as RectTransform, downPoint, canvas.worldCamera, out p1);
-            RectTransformUtility.ScreenPointToWorldPointInRectangle(canvas.transform as RectTransform, Input.mousePosition, canvas.worldCamera, out p2);
-            MarkCardsInRect(new Rect(p1, p2 - p1));
+            Vector3 downWorldPoint, currentWorldPoint;
+            RectTransformUtility.ScreenPointToWorldPointInRectangle(canvas.transform as RectTransform, downPoint, canvas.worldCamera, out downWorldPoint);
+            RectTransformUtility.ScreenPointToWorldPointInRectangle(canvas.transform as RectTransform, Input.mousePosition, canvas.worldCamera, out currentWorldPoint);
+            MarkCardsInRect(new Rect(downWorldPoint, currentWorldPoint - downWorldPoint));
         }
 
         public void OnUp(CardElement card)
@@ -470,8 +470,8 @@ namespace GameWorld.UI.Elements
                 return;
             downPoint = Vector2.zero;
 
-            Vector3 p;
-            RectTransformUtility.ScreenPointToWorldPointInRectangle(canvas.transform as RectTransform, Input.mousePosition, canvas.worldCamera, out p);
+            Vector3 upWorldPoint;
+            RectTransformUtility.ScreenPointToWorldPointInRectangle(canvas.transform as RectTransform, Input.mousePosition, canvas.worldCamera, out upWorldPoint);
             for (int i = 0; i < curActiveCards.Count; i++)
             {
                 var elem = curActiveCards[i];
@@ -564,12 +564,12 @@ namespace GameWorld.UI.Elements
             // Each hand type's button is enabled only if the remaining cards still contain at
             // least one hand of that type.
             GenerateCardCache(list);
-            var e = cardTypeDic.GetEnumerator();
-            while (e.MoveNext())
+            var iter = cardTypeDic.GetEnumerator();
+            while (iter.MoveNext())
             {
-                var key = (int)e.Current.Key;
+                var key = (int)iter.Current.Key;
                 var btn = cardTypeBtns[key];
-                if (e.Current.Value.Count == 0)
+                if (iter.Current.Value.Count == 0)
                 {
                     btn.interactable = false;
                 }
