@@ -146,8 +146,8 @@ namespace Tests.Jobs
                 var hints = new Dictionary<string, Func<List<byte>, int>> {
                     ["Pair"] = h => ComboGenerator.GeneratePairs(h).Count, ["TwoPair"] = h => ComboGenerator.GenerateTwoPairs(h).Count,
                     ["Three"] = h => ComboGenerator.GenerateThrees(h).Count, ["Straight"] = h => ComboGenerator.GenerateStraights(h).Count,
-                    ["Flush"] = h => ComboGenerator.GenerateFlushs(h).Count, ["FullHouse"] = h => ComboGenerator.GenerateFullHouses(h).Count,
-                    ["Quads"] = h => ComboGenerator.GenerateQuads(h).Count, ["StraightFlush"] = h => ComboGenerator.GenerateStraightFlushs(h).Count,
+                    ["Flush"] = h => ComboGenerator.GenerateFlushes(h).Count, ["FullHouse"] = h => ComboGenerator.GenerateFullHouses(h).Count,
+                    ["Quads"] = h => ComboGenerator.GenerateQuads(h).Count, ["StraightFlush"] = h => ComboGenerator.GenerateStraightFlushes(h).Count,
                     ["FiveOfKind"] = h => ComboGenerator.GenerateFiveOfKind(h).Count,
                     ["Special"] = h => FullCardParser.Parse(h) == FullCardType.Unknown ? 0 : 1 };
                 foreach (var hint in hints)

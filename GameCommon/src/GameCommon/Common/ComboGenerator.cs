@@ -90,7 +90,7 @@ namespace GameCommon.Common
             return resultList;
         }
 
-        public static List<long> GenerateFlushs(ICollection<byte> cardList)
+        public static List<long> GenerateFlushes(ICollection<byte> cardList)
         {
             cardSet.Reset();
             cardSet.Bring(cardList);
@@ -149,7 +149,7 @@ namespace GameCommon.Common
             return resultList;
         }
 
-        public static List<long> GenerateStraightFlushs(ICollection<byte> cardList)
+        public static List<long> GenerateStraightFlushes(ICollection<byte> cardList)
         {
             cardSet.Reset();
             cardSet.Bring(cardList);

@@ -667,13 +667,13 @@ namespace GameWorld.UI.Elements
                 case ComboCardType.Straight:
                     return ComboGenerator.GenerateStraights(cardList);
                 case ComboCardType.Flush:
-                    return ComboGenerator.GenerateFlushs(cardList);
+                    return ComboGenerator.GenerateFlushes(cardList);
                 case ComboCardType.FullHouse:
                     return ComboGenerator.GenerateFullHouses(cardList);
                 case ComboCardType.Quads:
                     return ComboGenerator.GenerateQuads(cardList);
                 case ComboCardType.StraightFlush:
-                    return ComboGenerator.GenerateStraightFlushs(cardList);
+                    return ComboGenerator.GenerateStraightFlushes(cardList);
                 case ComboCardType.FiveOfKind:
                     return ComboGenerator.GenerateFiveOfKind(cardList);
                 default:
