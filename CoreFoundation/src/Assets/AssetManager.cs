@@ -9,7 +9,7 @@ namespace CoreFoundation.Assets
 {
     public static class AssetManager
     {
-        public static int InvaildId
+        public static int InvalidId
         {
             get { return -1; }
         }
